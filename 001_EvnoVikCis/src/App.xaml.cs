@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace EvnoVik.Cis;
+
+public partial class App : System.Windows.Application
+{
+}

@@ -1,0 +1,19 @@
+namespace EvnoVik.Domain.Results.Qualification;
+
+public enum QualificationMark { None, Place, TimeOrRank, Referee, Jury, Draw }
+
+public static class QualificationMarkExtensions
+{
+    /// <summary>
+    /// None and undefined values give an empty string.
+    /// </summary>
+    public static string ToText(this QualificationMark mark) => mark switch
+    {
+        QualificationMark.Place => "Q",
+        QualificationMark.TimeOrRank => "q",
+        QualificationMark.Referee => "qR",
+        QualificationMark.Jury => "qJ",
+        QualificationMark.Draw => "qD",
+        _ => string.Empty
+    };
+}

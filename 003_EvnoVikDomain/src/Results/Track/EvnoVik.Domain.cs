@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace EvnoVik.Domain.Results.Track
+{
+    public sealed class TrackRankingService
+    {
+        /// <summary>
+        /// Ranks one heat by display time. Only Active athletes who are not out of
+        /// competition are ranked. Any other athlete receives no rank and is listed
+        /// after the ranked ones.
+        ///
+        /// Ordering and ties:
+        ///   - primary key: DISPLAY time ascending
+        ///   - equal display times: the timekeeper's manual FINISH ORDER decides
+        ///   - if that too is equal, RAW time decides
+        ///   - rank = position; athletes who finish in a real tie share the LOWER rank
+        ///     (1,1,3 — the next is {position}, never {count + 1})
+        /// </summary>
+        public IReadOnlyList<TrackRankingResult> RankHeat(
+            IReadOnlyList<TrackRankingInput> athletes)
+        {
+            // Null finish orders sort after every recorded one, so an athlete without a manual
+            // order loses a display-time tie to one who has one.
+            var ordered = athletes
+                .Where(IsRanked)
+                .OrderBy(x => x.DisplayTimeMilliseconds)
+                .ThenBy(x => x.FinishOrder ?? int.MaxValue)
+                .ThenBy(Thousandths)
+                .ToList();
+
+            var results = new List<TrackRankingResult>();
+
+            // Only ranked athletes have been added so far, so results[i - 1] is the entry for
+            // ordered[i - 1]. A tie copies that rank, and the next athlete takes i + 1, giving
+            // 1,1,3.
+            for (var i = 0; i < ordered.Count; i++)
+            {
+                var current = ordered[i];
+
+                // Nothing separates two athletes when display time, finish order and
+                // raw (thousandths) time are all equal — a genuine tie.
+                var tiedWithPrevious = i > 0 && NothingSeparates(ordered[i - 1], current);
+
+                results.Add(new TrackRankingResult(
+                    current.HeatAthleteId,
+                    tiedWithPrevious ? results[i - 1].Rank : i + 1));
+            }
+
+            // Unranked athletes follow the ranked ones in input order, with a null rank.
+            foreach (var unranked in athletes.Where(x => !IsRanked(x)))
+            {
+                results.Add(new TrackRankingResult(unranked.HeatAthleteId, Rank: null));
+            }
+
+            return results;
+        }
+
+        private static bool IsRanked(TrackRankingInput x) =>
+            x.ParticipationStatus == EvnoVik.Domain.Athletes.ParticipationStatus.Active
+            && x.OutOfCompetition == false;
+
+        /// <summary>
+        /// The thousandths value used for comparison. Falls back to the display time
+        /// when no raw time is known. Only used as a tie-break after display time and
+        /// the manual sequence.
+        /// </summary>
+        private static long Thousandths(TrackRankingInput x) =>
+            x.RawTimeMicroseconds ?? x.DisplayTimeMilliseconds * 1000L;
+
+        /// <summary>
+        /// Two null finish orders count as equal here.
+        /// </summary>
+        private static bool NothingSeparates(TrackRankingInput a, TrackRankingInput b) =>
+            a.DisplayTimeMilliseconds == b.DisplayTimeMilliseconds
+            && a.FinishOrder == b.FinishOrder
+            && Thousandths(a) == Thousandths(b);
+
+        // -----------------------------------------------------------------
+        // Multi-heat sport: heats are ranked by TIME first, then HEAT RANK.
+        // -----------------------------------------------------------------
+        /// <summary>
+        /// Mixed heats: every ranked athlete is ordered by display time across the
+        /// whole set that is handed in. The caller is responsible for passing the whole
+        /// event-age-category series.
+        ///
+        /// Within one display time, the athletes of each heat are ordered by heat rank,
+        /// then finish order, then raw time, and take consecutive ranks starting at the
+        /// first free position; every heat in that display time starts at the same position.
+        /// </summary>
+        public IReadOnlyList<TrackRankingResult> RankAcrossHeats(IReadOnlyList<TrackRankingInput> athletes)
+        {
+            var ranked = athletes
+                .Where(IsRanked)
+                .OrderBy(x => x.DisplayTimeMilliseconds)
+                .ToList();
+
+            var results = new List<TrackRankingResult>();
+
+            foreach (var timeGroup in ranked
+                         .GroupBy(x => x.DisplayTimeMilliseconds)
+                         .OrderBy(g => g.Key))
+            {
+                // The first free position is shared by every heat in this display time. With 3
+                // athletes already ranked and two heats of two athletes each at this time, both
+                // heats take 4 and 5, and the next display time starts at 8.
+                var position = results.Count + 1;
+
+                // Athletes sharing a display time are split by heat. Inside each heat:
+                // heat rank, then finish order, then raw time decide.
+                foreach (var tie in timeGroup
+                             .GroupBy(x => x.HeatId ?? x.HeatAthleteId)
+                             .Select(g => g.ToList())
+                             .ToList())
+                {
+                    var inOrder = tie
+                        .OrderBy(x => x.HeatRank ?? int.MaxValue)
+                        .ThenBy(x => x.FinishOrder ?? int.MaxValue)
+                        .ThenBy(Thousandths)
+                        .ToList();
+
+                    for (var i = 0; i < inOrder.Count; i++)
+                    {
+                        results.Add(new TrackRankingResult(inOrder[i].HeatAthleteId, position + i));
+                    }
+                }
+            }
+
+            foreach (var unranked in athletes.Where(x => !IsRanked(x)))
+            {
+                results.Add(new TrackRankingResult(unranked.HeatAthleteId, Rank: null));
+            }
+
+            return results;
+        }
+    }
+}
+namespace EvnoVik.Domain.Results.Vertical
+{
+    public sealed class VerticalRankingService
+    {
+        /// <summary>
+        /// Ranks Active and Retired athletes who are not out of competition and have cleared at
+        /// least one height. Everyone else follows with a null rank and zero failures.
+        /// </summary>
+        public IReadOnlyList<VerticalRankingResult> Rank(
+            IReadOnlyList<VerticalRankingInput> athletes)
+        {
+            var evaluated = athletes
+                .Where(x => CanBeRanked(x.ParticipationStatus) && x.OutOfCompetition == false)
+                .Select(Evaluate)
+                .Where(x => x.BestHeight is not null)
+                .ToList();
+
+            // Entries that compare equal share a rank, so their relative order does not change any
+            // rank.
+            evaluated.Sort(Compare);
+
+            var results = new List<VerticalRankingResult>();
+
+            for (var i = 0; i < evaluated.Count; i++)
+            {
+                var current = evaluated[i];
+                var tiedWithPrevious = i > 0 && Compare(evaluated[i], evaluated[i - 1]) == 0;
+                // Every entry already added has a rank, so the Value access holds. Ties share the
+                // earlier rank and the next entry takes i + 1.
+                var rank = tiedWithPrevious ? results[i - 1].Rank!.Value : i + 1;
+
+                results.Add(new VerticalRankingResult(
+                    current.HeatAthleteId,
+                    rank,
+                    current.BestHeight,
+                    current.FailuresAtBest,
+                    current.TotalFailures));
+            }
+
+            // Anyone who cleared nothing, or is not ranked at all, is unranked.
+            var rankedIds = evaluated.Select(x => x.HeatAthleteId).ToHashSet();
+
+            foreach (var input in athletes.Where(x => !rankedIds.Contains(x.HeatAthleteId)))
+            {
+                results.Add(new VerticalRankingResult(input.HeatAthleteId, Rank: null, null, 0, 0));
+            }
+
+            return results;
+        }
+
+        private static bool CanBeRanked(EvnoVik.Domain.Athletes.ParticipationStatus status) =>
+            status == EvnoVik.Domain.Athletes.ParticipationStatus.Active
+            || status == EvnoVik.Domain.Athletes.ParticipationStatus.Retired;
+
+        /// <summary>
+        /// An athlete is eliminated once they have failed three attempts in a row,
+        /// taken in order of height and then attempt number. A clearance resets the
+        /// count; passes neither add to it nor reset it.
+        /// </summary>
+        public bool IsEliminated(IReadOnlyList<VerticalAttemptRecord> attempts)
+        {
+            var consecutive = 0;
+
+            foreach (var attempt in attempts
+                         .OrderBy(x => x.HeightCentimetres)
+                         .ThenBy(x => x.AttemptNumber))
+            {
+                // Any outcome other than Cleared or Failed, such as a pass, leaves the count
+                // unchanged.
+                switch (attempt.Outcome)
+                {
+                    case VerticalAttemptOutcome.Cleared:
+                        consecutive = 0;
+                        break;
+                    case VerticalAttemptOutcome.Failed:
+                        consecutive++;
+                        // The run can span heights. Two failures at 180 followed by one at 185
+                        // eliminate the athlete.
+                        if (consecutive >= 3)
+                        {
+                            return true;
+                        }
+                        break;
+                    default:
+                        break;
+                }
+            }
+
+            return false;
+        }
+
+        private static Evaluation Evaluate(VerticalRankingInput input)
+        {
+            // The cast makes Max return null when nothing was cleared, instead of throwing on an
+            // empty sequence.
+            var best = input.Attempts
+                .Where(x => x.Outcome == VerticalAttemptOutcome.Cleared)
+                .Max(x => (int?)x.HeightCentimetres);
+
+            if (best is null)
+            {
+                return new Evaluation(input.HeatAthleteId, null, 0, 0);
+            }
+
+            // Failures above the best height are ignored. An athlete who fails once at 170, clears
+            // 175 on the third attempt and fails three times at 180 has best 175, 2 failures at
+            // best and 3 in total.
+            var failuresAtBest = input.Attempts
+                .Where(x => x.Outcome == VerticalAttemptOutcome.Failed
+                            && x.HeightCentimetres <= best)
+                .ToList();
+
+            return new Evaluation(
+                input.HeatAthleteId,
+                best,
+                failuresAtBest.Count(x => x.HeightCentimetres == best),
+                failuresAtBest.Count);
+        }
+
+        /// <summary>
+        /// Higher best height first, then fewer failures at that height, then fewer failures in
+        /// total. Returns 0 only when all three are equal.
+        /// </summary>
+        private static int Compare(Evaluation a, Evaluation b)
+        {
+            int byHeight = b.BestHeight!.Value.CompareTo(a.BestHeight!.Value);
+            if (byHeight != 0)
+            {
+                return byHeight; // a higher height ranks first
+            }
+
+            int byFailuresAtBest = a.FailuresAtBest.CompareTo(b.FailuresAtBest);
+            if (byFailuresAtBest != 0)
+            {
+                return byFailuresAtBest;
+            }
+
+            return a.TotalFailures.CompareTo(b.TotalFailures);
+        }
+
+        private sealed record Evaluation(
+            Guid HeatAthleteId,
+            int? BestHeight,
+            int FailuresAtBest,
+            int TotalFailures);
+    }
+}
