@@ -7,6 +7,8 @@ public enum ScreenMode
     /// Follow is the first value, so it is what a default ScreenMode holds.
     /// </summary>
     Follow,
+    /// <summary>One event's results.</summary>
+    Event,
     /// <summary>The qualification summary table.</summary>
     Summary,
     /// <summary>The per-heat result table.</summary>

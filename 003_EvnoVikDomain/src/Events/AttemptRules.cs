@@ -24,6 +24,9 @@ public sealed partial record AttemptRules(
     /// <summary>Three attempts, no qualifying round, no regroup.</summary>
     public static AttemptRules Combined { get; } = new(3, null, false, null, false);
 
+    /// <summary>Whether any rule is set: a number of attempts or of athletes who go on, or a regroup.</summary>
+    public bool IsSet => NumberOfAttempts is not null || NumberOfQualified is not null || Regroup || RegroupAfter is not null || RegroupBeforeLast;
+
     public void Validate()
     {
         // Null attempts pass. Only a set count is checked, and it must be from 1 to 12.

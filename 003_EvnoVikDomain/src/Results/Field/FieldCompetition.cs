@@ -10,7 +10,7 @@ public sealed record FieldCompetitionRules(
     /// RegroupAfter takes precedence; without it, 6 attempts and RegroupBeforeLast give 5.
     /// </summary>
     public int PreliminaryAttempts => RegroupAfter ?? (RegroupBeforeLast ? TotalAttempts - 1 : TotalAttempts);
-    public IReadOnlyList<(int BeginsAtAttempt, bool Qualifies)> RegroupPoints
+    public IReadOnlyList<(int Round, bool Eliminates)> RegroupPoints
     {
         get
         {

@@ -30,7 +30,7 @@ public sealed class FieldRankingService
             placed.Add(new(a.HeatAthleteId, null, null));
         return placed;
     }
-    private static bool CanBeRanked(ParticipationStatus status) => status is ParticipationStatus.Registered or ParticipationStatus.Retired;
+    private static bool CanBeRanked(ParticipationStatus status) => status is ParticipationStatus.Active or ParticipationStatus.Retired;
 
     private static int CompareBestFirst(IReadOnlyList<int> a, IReadOnlyList<int> b)
     {

@@ -34,7 +34,7 @@ public sealed class FieldRoundPlanner
       ordered = ordered.OrderBy(x => !x.UnderProtest ? 1 : 0).ThenBy(x=>x.UnderProtest ? x.StartingPosition : 0).ToList();
       var remaining = ordered.Where(x=>!HasAttempt(x,round)).ToList();
       // The current round is the first where someone still lacks an attempt.
-      if(remaining.Count>0) return new FieldRoundPlan(round<=firstEliminationRound?FieldPhase.QualificationRounds:FieldPhase.FinalRounds, round, Ids(ordered), Ids(remaining), Ids(ordered), eliminated, afterFinal);
+      if(remaining.Count>0) return new FieldRoundPlan(round<=firstEliminationRound?FieldPhase.Preliminary:FieldPhase.Final, round, Ids(ordered), Ids(remaining), Ids(ordered), eliminated, afterFinal);
     }
     return new FieldRoundPlan(FieldPhase.Completed,null,Ids(ordered),Array.Empty<Guid>(),Ids(ordered),eliminated,afterFinal);
   }

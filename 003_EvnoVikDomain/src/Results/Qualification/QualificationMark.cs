@@ -1,6 +1,18 @@
 namespace EvnoVik.Domain.Results.Qualification;
 
-public enum QualificationMark { None, Place, TimeOrRank, Referee, Jury, Draw }
+/// <summary>How an athlete's advancement to the next round was decided.</summary>
+public enum QualificationMark
+{
+    /// <summary>
+    /// None is zero, so a default mark reads as no qualification.
+    /// </summary>
+    None,
+    Place,
+    TimeOrRank,
+    Referee,
+    Jury,
+    Draw
+}
 
 public static class QualificationMarkExtensions
 {

@@ -47,12 +47,12 @@ public sealed class JumpOffPlanner
             if (awaiting.Count > 0)
             {
                 return new JumpOffPlan(
-                    IsComplete: false,
-                    WinnerHeatAthleteId: null,
-                    Round: round,
-                    HeightCentimetres: currentHeight,
+                    IsDecided: false,
+                    WinnerId: null,
+                    CurrentRound: round,
+                    NextHeightCentimetres: currentHeight,
                     Remaining: remaining,
-                    AwaitingAttempt: awaiting,
+                    Pending: awaiting,
                     Placements: Array.Empty<JumpOffPlacement>());
             }
 
@@ -81,12 +81,12 @@ public sealed class JumpOffPlanner
                 if (remaining.Count == 1)
                 {
                     return new JumpOffPlan(
-                        IsComplete: true,
-                        WinnerHeatAthleteId: remaining[0],
-                        Round: round,
-                        HeightCentimetres: currentHeight,
+                        IsDecided: true,
+                        WinnerId: remaining[0],
+                        CurrentRound: round,
+                        NextHeightCentimetres: currentHeight,
                         Remaining: remaining,
-                        AwaitingAttempt: Array.Empty<Guid>(),
+                        Pending: Array.Empty<Guid>(),
                         Placements: BuildPlacements(remaining[0], eliminatedGroups));
                 }
 
