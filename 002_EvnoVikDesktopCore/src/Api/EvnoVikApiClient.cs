@@ -171,7 +171,7 @@ public sealed class EvnoVikApiClient : IEvnoVikApi
     public Task RemoveLastVerticalAttemptAsync(Guid heatId, Guid heatAthleteId, CancellationToken ct = default) =>
         SendAsync(HttpMethod.Delete, $"api/heats/{heatId}/vertical/athletes/{heatAthleteId}/attempts/last", null, null, ct);
 
-    public async Task<byte[]> GetLynxFileAsync(Guid competitionId, string file, DateOnly? date, CancellationToken ct = default)
+    public async Task<byte[]> GetLynxFileAsync(Guid competitionId, string file, DateOnly? date = null, CancellationToken ct = default)
     {
         // No date means no query string at all. The custom pattern always sends year-month-day
         // with dashes.

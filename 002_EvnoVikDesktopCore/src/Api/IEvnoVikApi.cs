@@ -66,7 +66,7 @@ public interface IEvnoVikApi
     /// <summary>
     /// date is optional.
     /// </summary>
-    Task<byte[]> GetLynxFileAsync(Guid competitionId, string file, DateOnly? date, CancellationToken ct = default);
+    Task<byte[]> GetLynxFileAsync(Guid competitionId, string file, DateOnly? date = null, CancellationToken ct = default);
 
     Task<AttemptClockStateInfo> GetAttemptClockAsync(Guid heatId, CancellationToken ct = default);
 

@@ -57,6 +57,9 @@ public sealed record CallRoomAthleteInfo(
     public string ShowedUpText => CalledInAt?.ToLocalTime().ToString("HH:mm:ss")
         ?? (Status == ParticipationStatus.Dne ? "DNE" : string.Empty);
 
+    // Whether the athlete has been called in.
+    public bool ShowedUp => CalledInAt is not null;
+
     // An athlete marked DNE counts as missing.
     public bool Missing => Status == ParticipationStatus.Dne;
 }

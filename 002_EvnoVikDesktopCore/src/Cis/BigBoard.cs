@@ -5,6 +5,7 @@ using EvnoVik.Desktop.Core.Localization;
 using EvnoVik.Desktop.Core.Mvvm;
 using EvnoVik.Domain.Athletes;
 using EvnoVik.Domain.Clubs;
+using ClubNames = EvnoVik.Domain.Clubs.ClubNames;
 
 using System;
 using System.Collections.Generic;
@@ -329,7 +330,7 @@ public sealed class BigBoardViewModel : ObservableObject, IDisposable
             }
 
             var round = board.Round;
-            var byHeat = round.Discipline is DisciplineType.Sprint or DisciplineType.Relay;
+            var byHeat = round.Discipline is DisciplineType.Track or DisciplineType.Relay;
             // The combined summary is used only when the round has several heats. With one heat,
             // or no summary, the rows of all heats are simply concatenated.
             IReadOnlyList<ResultRowInfo> rows = board.Summary.Count > 0 && round.Heats.Count > 1

@@ -65,3 +65,16 @@ public sealed record ResultRowInfo(
 public sealed record HeatResultsInfo(
     Guid HeatId, int Number, HeatStatus Status, IReadOnlyList<ResultRowInfo> Rows,
     int? BarHeightCentimetres = null, IReadOnlyList<int>? BarSchedule = null, IReadOnlyList<int>? GridHeights = null);
+
+/// <summary>
+/// One round of one event: its heats or flights with their rows.
+/// </summary>
+/// <param name="Discipline"> The discipline of the event. </param>
+/// <param name="Heats"> The heats or flights of the round, by number. </param>
+/// <param name="AllClosed"> Whether every heat of the round is closed. </param>
+public sealed record RoundResultsInfo(DisciplineType Discipline, IReadOnlyList<HeatResultsInfo> Heats, bool AllClosed);
+
+/// <summary>
+/// A round and its summary: the rows of all its heats ranked together.
+/// </summary>
+public sealed record RoundWithSummaryInfo(RoundResultsInfo Round, IReadOnlyList<ResultRowInfo> Summary);

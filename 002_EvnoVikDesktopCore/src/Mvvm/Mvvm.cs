@@ -84,3 +84,67 @@ public sealed class AsyncCommand : ICommand
 
     public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 }
+
+/// <summary>
+/// The parameterised twin of <see cref="AsyncCommand"/>: the binding's parameter reaches the work.
+/// </summary>
+public sealed class AsyncCommand<T> : ICommand
+{
+    private readonly Func<T?, Task> _execute;
+    private readonly Func<T?, bool>? _canExecute;
+    private readonly Action<Exception>? _onError;
+    private bool _running;
+
+    public AsyncCommand(Func<T?, Task> execute, Func<T?, bool>? canExecute = null, Action<Exception>? onError = null)
+    {
+        _execute = execute;
+        _canExecute = canExecute;
+        _onError = onError;
+    }
+
+    public event EventHandler? CanExecuteChanged;
+
+    public bool CanExecute(object? parameter) => !_running && (_canExecute?.Invoke(parameter is T t ? t : default) ?? true);
+
+    public async void Execute(object? parameter) => await ExecuteAsync(parameter is T t ? t : default);
+
+    public async Task ExecuteAsync(T? parameter)
+    {
+        if (!CanExecute(parameter))
+        {
+            return;
+        }
+
+        _running = true;
+        RaiseCanExecuteChanged();
+        try
+        {
+            await _execute(parameter);
+        }
+        catch (Exception ex)
+        {
+            _onError?.Invoke(ex);
+        }
+        finally
+        {
+            _running = false;
+            RaiseCanExecuteChanged();
+        }
+    }
+
+    public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+}
+
+/// <summary>
+/// A command that runs at once with the binding's parameter; a null parameter reaches the action.
+/// </summary>
+public sealed class DelegateCommand<T>(Action<T?> execute, Func<T?, bool>? canExecute = null) : ICommand
+{
+    public event EventHandler? CanExecuteChanged;
+
+    public bool CanExecute(object? parameter) => canExecute?.Invoke(parameter is T t ? t : default) ?? true;
+
+    public void Execute(object? parameter) => execute(parameter is T t ? t : default);
+
+    public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+}

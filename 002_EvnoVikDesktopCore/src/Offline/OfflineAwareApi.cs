@@ -50,7 +50,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
             id => inner.SetParticipationStatusAsync(heatId, heatAthleteId, status, reason, id, ct));
 
     /// <summary>
-    /// When the outcome is Distance and no distance is given, the label shows Measure.Format(0).
+    /// When the outcome is Valid and no distance is given, the label shows Measure.Format(0).
     /// Any other outcome shows its enum name.
     /// </summary>
     public Task SubmitFieldAttemptAsync(Guid heatId, Guid heatAthleteId, int attemptNumber,
@@ -58,7 +58,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
         CancellationToken ct = default) =>
         Queueable(
             Make(OperationKind.FieldAttempt, heatId, heatAthleteId,
-                queue.Describe($"Attempt {attemptNumber}: {(outcome == FieldAttemptOutcome.Distance ? Measure.Format(distanceCentimetres ?? 0) : outcome.ToString())}", heatAthleteId),
+                queue.Describe($"Attempt {attemptNumber}: {(outcome == FieldAttemptOutcome.Valid ? Measure.Format(distanceCentimetres ?? 0) : outcome.ToString())}", heatAthleteId),
                 x => x with { AttemptNumber = attemptNumber, FieldOutcome = outcome,
                     DistanceCentimetres = distanceCentimetres, Wind = wind }),
             id => inner.SubmitFieldAttemptAsync(heatId, heatAthleteId, attemptNumber, outcome,
@@ -153,7 +153,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
         Answered?.Invoke(true);
         // The raw server answer is stored before any waiting results are laid over it, so the
         // snapshot never contains queued operations.
-        OfflineSnapshot.Remember(key, answer);
+        queue.Remember(key, answer);
         // Competition and event reads pass no heatId and return here unchanged. Heat reads are
         // overlaid only while this heat has something queued.
         if (answer is not TStored || withWaiting is null || heatId is null || !queue.HasPendingFor(heatId.Value))
@@ -219,7 +219,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
     public Task<ResultsAppVersion?> GetResultsAppVersionAsync(CancellationToken ct = default) =>
         inner.GetResultsAppVersionAsync(ct);
 
-    public Task<byte[]?> GetLynxFileAsync(Guid competitionId, string file, DateOnly? date,
+    public Task<byte[]?> GetLynxFileAsync(Guid competitionId, string file, DateOnly? date = null,
         CancellationToken ct = default) =>
         inner.GetLynxFileAsync(competitionId, file, date, ct);
 
@@ -348,8 +348,8 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
         // it was typed later than what is waiting, so it has to land later.
         if (queue.HasPending)
         {
-            // Never sent, so nothing can have reached the server; probablyLost stays false.
-            queue.Enqueue(operation, probablyLost: false);
+            // Never sent, so nothing can have reached the server; connectionFailed stays false.
+            queue.Enqueue(operation, connectionFailed: false);
             return;
         }
 
@@ -364,7 +364,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
             // The send was tried and failed on a transient error, so it may or may not have
             // reached the server; the flag records that. A non-transient failure is not queued and
             // propagates to the caller.
-            queue.Enqueue(operation, probablyLost: true);
+            queue.Enqueue(operation, connectionFailed: true);
         }
     }
 }

@@ -56,9 +56,9 @@ public static class OfflineHeatView
             }
             else if (op.Kind == OperationKind.FieldStatus && op.Status is { } status)
             {
-                // Going back to Competing clears the reason, so a stale withdrawal reason does not
+                // Going back to Active clears the reason, so a stale withdrawal reason does not
                 // linger.
-                athletes[index] = athlete with { ParticipationStatus = status, StatusReason = status == ParticipationStatus.Competing ? null : op.Reason };
+                athletes[index] = athlete with { ParticipationStatus = status, StatusReason = status == ParticipationStatus.Active ? null : op.Reason };
             }
         }
 
@@ -149,7 +149,7 @@ public static class OfflineHeatView
             }
             else if (op.Kind == OperationKind.VerticalStatus && op.Status is { } status)
             {
-                athletes[index] = athlete with { ParticipationStatus = status, StatusReason = status == ParticipationStatus.Competing ? null : op.Reason };
+                athletes[index] = athlete with { ParticipationStatus = status, StatusReason = status == ParticipationStatus.Active ? null : op.Reason };
             }
         }
 
@@ -203,7 +203,7 @@ public static class OfflineHeatView
             athletes[index] = op.Kind switch
             {
                 OperationKind.TrackResult when op.Milliseconds is { } milliseconds => athletes[index] with { DisplayTimeMilliseconds = milliseconds, FinishOrder = op.FinishOrder, Wind = op.Wind },
-                OperationKind.TrackStatus when op.Status is { } status => athletes[index] with { ParticipationStatus = status, StatusReason = status == ParticipationStatus.Competing ? null : op.Reason },
+                OperationKind.TrackStatus when op.Status is { } status => athletes[index] with { ParticipationStatus = status, StatusReason = status == ParticipationStatus.Active ? null : op.Reason },
                 _ => athletes[index],
             };
         }

@@ -77,6 +77,9 @@ public sealed class OfflineQueue
     public IReadOnlyList<QueuedOperation> PendingFor(Guid heatId)
         => Pending.Where(x => x.HeatId == heatId).ToList();
 
+    /// Whether anything for this heat is still waiting.
+    public bool HasPendingFor(Guid heatId) => PendingFor(heatId).Count > 0;
+
     public IReadOnlyList<QueuedOperation> Pending => Snapshot(OperationState.Pending);
     public IReadOnlyList<QueuedOperation> Rejected => Snapshot(OperationState.Rejected);
 

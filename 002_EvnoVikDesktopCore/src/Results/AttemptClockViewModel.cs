@@ -41,6 +41,9 @@ public sealed partial class AttemptClockViewModel : ObservableObject, IDisposabl
         ? Loc.F("Start the clock {0}", $"{seconds / 60}:{seconds % 60:00}")
         : Loc.T("Start the clock");
 
+    /// <summary>True while the server reports a clock.</summary>
+    public bool IsRunning => _remaining is not null;
+
     public AsyncCommand StartCommand { get; }
     public AsyncCommand StopCommand { get; }
 

@@ -3,6 +3,7 @@ using EvnoVik.Desktop.Core.Api;
 using EvnoVik.Desktop.Core.Localization;
 using EvnoVik.Desktop.Core.Mvvm;
 using EvnoVik.Domain.Athletes;
+using ParticipationStatus = EvnoVik.Desktop.Core.Api.ParticipationStatus;
 
 namespace EvnoVik.Desktop.Core.Results;
 
@@ -16,7 +17,7 @@ public sealed class FieldRowViewModel : ObservableObject
     private ParticipationStatus _status;
     private string? _statusReason;
     private bool _outOfCompetition;
-    private QualificationMark? _qualification;
+    private QualificationMark _qualification;
     private bool _isPending;
     private bool _isNextUp;
     private bool _didNotAdvance;
@@ -230,7 +231,7 @@ public sealed class FieldRowViewModel : ObservableObject
     private async Task SubmitDistanceAsync()
     {
         var centimetres = Measure.TryParseCentimetres(DistanceText,
-            minimumCentimetres: _heat.Discipline == DisciplineType.Throw ? 100 : 50);
+            metresBelow: _heat.Discipline == DisciplineType.Throw ? 100 : 50);
         if (centimetres is null)
         {
             Error = Loc.F("Enter a mark like {0} (metres).", _heat.MarkExample);

@@ -8,6 +8,7 @@ using EvnoVik.Desktop.Core.Mvvm;
 using EvnoVik.Desktop.Core.Timing;
 
 using EvnoVik.Domain.Athletes;
+using ParticipationStatus = EvnoVik.Desktop.Core.Api.ParticipationStatus;
 
 namespace EvnoVik.Desktop.Core.Results;
 
@@ -22,7 +23,7 @@ public sealed class TrackRowViewModel : ObservableObject, ITimingTarget
     private string? _error;
     private string? _statusReason;
     private bool _outOfCompetition;
-    private QualificationMark? _qualification;
+    private QualificationMark _qualification;
     private int? _reactionMilliseconds;
 
     public Guid HeatAthleteId { get; }
@@ -80,7 +81,7 @@ public sealed class TrackRowViewModel : ObservableObject, ITimingTarget
     public string WindText { get => _windText; set { if (Set(ref _windText, value)) IsDirty = true; } }
 
     public ParticipationStatus Status { get => _status; private set { if (Set(ref _status, value)) OnPropertyChanged(nameof(StatusText)); } }
-    public string StatusText => AthleteStatusText.For(Status, _statusReason, _outOfCompetition, luck: null, _qualification);
+    public string StatusText => AthleteStatusText.For(Status, _statusReason, _outOfCompetition, extra: null, _qualification);
     // Oleku põhjus või rakendatud reegel; antakse kaasa staatuse määramisel.
     private string _reasonText = string.Empty;
     public string ReasonText { get => _reasonText; set => Set(ref _reasonText, value); }

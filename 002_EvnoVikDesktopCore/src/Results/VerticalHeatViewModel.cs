@@ -173,7 +173,7 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
         }
 
         var candidates = info.Athletes
-            .Where(a => a.ParticipationStatus == ParticipationStatus.Participating && !a.IsEliminated)
+            .Where(a => a.ParticipationStatus == ParticipationStatus.Active && !a.IsEliminated)
             .ToList();
         if (candidates.Count == 0 ||
             candidates.Any(a => a.Attempts.Count > 0 || a.InitialHeightCentimetres is null))
@@ -240,7 +240,7 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
 
         // Start height falls back from StartHeightCentimetres to InitialHeightCentimetres to 0.
         var entered = info.Athletes
-            .Where(a => a.ParticipationStatus == ParticipationStatus.Participating && !a.IsEliminated)
+            .Where(a => a.ParticipationStatus == ParticipationStatus.Active && !a.IsEliminated)
             .Where(a => (a.StartHeightCentimetres ?? a.InitialHeightCentimetres ?? 0) <= bar)
             .Select(a => new
             {
@@ -410,6 +410,9 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
             }
         }
     }
+
+    /// <summary>An attempt can be entered: results are open, an athlete is selected and the bar is set.</summary>
+    private bool CanEnterAtBar() => CanEnterResults && Selected is not null && BarHeightCentimetres is not null;
 
     /// <summary>BarHeightText parsed into centimetres; null when it cannot be read.</summary>
     public int? BarHeightCentimetres

@@ -7,6 +7,7 @@ using EvnoVik.Desktop.Core.Api;
 using EvnoVik.Desktop.Core.Mvvm;
 using EvnoVik.Desktop.Core.Localization;
 using EvnoVik.Domain.Athletes;
+using ParticipationStatus = EvnoVik.Desktop.Core.Api.ParticipationStatus;
 
 
 namespace EvnoVik.Desktop.Core.Results;

@@ -9,6 +9,9 @@ namespace EvnoVik.Desktop.Core.Timing;
 /// <param name="Athletes">Entries of the heat.</param>
 public sealed record LynxHeat(int EventNumber, int RoundNumber, int HeatNumber, string? Name, IReadOnlyList<LynxAthlete> Athletes);
 
+/// <summary>One athlete of a Lynx start list, as FinishLynx shows them.</summary>
+public sealed record LynxAthlete(string Bib, int? Lane, string LastName, string FirstName, string Club);
+
 /// <summary>One row in a result file. Fields the result doesn't carry stay
 /// null. <para>
 /// <c>Time</c> and <c>Reaction</c> are kept as text (e.g.

@@ -4,29 +4,10 @@ using System.Text.RegularExpressions;
 
 namespace EvnoVik.Desktop.Core.Timing;
 
-/// <summary>What the tablo sends, once it has been read.</summary>
-public enum TimingSignalKind
-{
-    /// <summary>The run has started.</summary>
-    Start,
-
-    /// <summary>The start was reported as faulty.</summary>
-    FalseStart,
-
-    /// <summary>The run has finished, with its time.</summary>
-    Finish,
-
-    /// <summary>A measured reading, carried in <see cref="TimingSignal.Wind"/>.</summary>
-    Speed,
-
-    /// <summary>The time is running.</summary>
-    Running
-}
-
 /// <summary>One thing the timepiece says the tablo has seen.</summary>
 /// <param name="Kind">What happened.</param>
 /// <param name="ElapsedMs">The elapsed time in milliseconds, where there is one.</param>
-/// <param name="Wind">The measured reading, signed and one decimal. Only with <see cref="TimingSignalKind.Speed"/>.</param>
+/// <param name="Wind">The measured reading, signed and one decimal. Only with <see cref="TimingSignalKind.Wind"/>.</param>
 public sealed record TimingSignal(TimingSignalKind Kind, long? ElapsedMs = null, string? Wind = null);
 
 /// <summary>Reads the timepiece output on a tablo in Omega mode.</summary>
@@ -110,7 +91,7 @@ public sealed class OmegaParser
                     // Only the first reading in the body is taken.
                     if (WindOf(body) is { } mph)
                     {
-                        signals.Add(new TimingSignal(TimingSignalKind.Speed, Wind: mph));
+                        signals.Add(new TimingSignal(TimingSignalKind.Wind, Wind: mph));
                     }
 
                     break;

@@ -1,4 +1,5 @@
 using EvnoVik.Domain.Athletes;
+using ParticipationStatus = EvnoVik.Desktop.Core.Api.ParticipationStatus;
 using EvnoVik.Desktop.Core.Api;
 using EvnoVik.Desktop.Core.Localization;
 using EvnoVik.Desktop.Core.Results;

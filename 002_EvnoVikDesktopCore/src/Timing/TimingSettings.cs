@@ -112,3 +112,9 @@ public sealed class TimingSettings
         catch (IOException) { }
     }
 }
+
+/// <summary>
+/// What a track heat's desk needs for the timing programs: the local settings and the heat's
+/// numbers as FinishLynx and Reactime name their files.
+/// </summary>
+public sealed record HeatTimingContext(TimingSettings Settings, int EventNumber, int RoundNumber, int HeatNumber);
