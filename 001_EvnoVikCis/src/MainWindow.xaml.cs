@@ -62,7 +62,7 @@ public partial class MainWindow : Window
         // A null result leaves the bar hidden.
         if (newer is { } n)
         {
-            UpdateText.Text = n.Line + " ";
+            UpdateText.Text = n.Message + " ";
             UpdateLink.NavigateUri = new Uri(n.Url);
             UpdateBar.Visibility = Visibility.Visible;
         }
