@@ -541,5 +541,12 @@ public sealed class Loc : ObservableObject
             "Kirjuta serveri aadress kujul https://host (nt https://results.example.org).",
         ["This address would send the password and results unprotected over the network. "] = "See aadress saadaks parooli ja tulemused võrgus kaitsmata. ",
         ["Use https:// (plain http is only allowed for localhost)."] = "Kasuta https:// (lihtne http on lubatud ainult localhostile).",
+        ["Serial port"] = "Jadaport",
+        ["Network, UDP"] = "Võrk, UDP",
+        ["Network, TCP"] = "Võrk, TCP",
+        ["The network port is a number, for example 5000."] = "Võrguport on number, näiteks 5000.",
+        ["The device cannot be read: {0}"] = "Seadet ei saa lugeda: {0}",
+        ["FinishLynx has not written the result file {0}-{1}-{2}.lif yet."] = "FinishLynx pole tulemusfaili {0}-{1}-{2}.lif veel kirjutanud.",
+        ["The result file {0} is empty."] = "Tulemusfail {0} on tühi.",
     };
 }
