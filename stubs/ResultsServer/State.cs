@@ -6,6 +6,9 @@ using EvnoVik.Domain.Athletes;
 using EvnoVik.Domain.Clubs;
 using EvnoVik.Domain.Competitions;
 using EvnoVik.Domain.Events;
+using EvnoVik.Domain.Results.Field;
+using EvnoVik.Domain.Results.Track;
+using EvnoVik.Domain.Results.Vertical;
 using Microsoft.AspNetCore.SignalR;
 using Api = EvnoVik.Desktop.Core.Api;
 
@@ -33,6 +36,11 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
     public Dictionary<Guid, Heat> Heats { get; } = [];
     public Dictionary<Guid, HeatAthlete> HeatAthletes { get; } = [];
     public List<EntryLogEntry> EntryLog { get; } = [];
+
+    /// <summary>The results the heats hold: a track time per heat athlete, field and vertical attempts.</summary>
+    public Dictionary<Guid, TrackResult> TrackResults { get; } = [];
+    public List<FieldAttempt> FieldAttempts { get; } = [];
+    public List<VerticalAttempt> VerticalAttempts { get; } = [];
 
     public List<User> Users { get; } = [];
 
