@@ -46,6 +46,7 @@ public static class ResultsServer
         app.MapCompetitions();
         app.MapAppVersions();
         app.MapRealtime();
+        app.MapCis();
         // Each later area adds one line here, app.MapXxx(), defined in its own XxxEndpoints.cs.
         return app;
     }

@@ -155,9 +155,12 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
                     {
                         var row = new HeatAthlete(Guid.NewGuid(), heat.Id, entries[a.Bib].Id, ++position, a.Lane);
                         HeatAthletes.Add(row.Id, row);
+                        if (a.Start is { } start) row.SetInitialHeight(start);
+                        if (a.Result is { } result) AddSeedResult(e.Discipline, row, result);
                     }
 
                     if (h.Bars is { } bars) heat.SetBarSchedule(bars);
+                    if (h.Bar is { } bar) heat.SetBar(bar);
                     if (position > 0) heat.MarkReady(position);
                     if (h.Status >= HeatStatus.InProgress) heat.Start(now);
                     if (h.Status >= HeatStatus.ReadyToClose) heat.MarkReadyToClose();
@@ -184,8 +187,9 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
     private sealed record SeedEvent(Guid Id, string Code, string Name, DisciplineType Discipline, int? DistanceMetres,
         bool RequiresWind, int TeamSize, Sex Sex, int LaneCount, DateOnly? Date, TimeOnly? Time, List<string> Entries, List<SeedRound> Rounds);
     private sealed record SeedRound(Guid Id, int Number, RoundType Type, string Name, TimeOnly? Time, List<SeedHeat> Heats);
-    private sealed record SeedHeat(Guid Id, int Number, HeatStatus Status, List<SeedRow> Athletes, List<int>? Bars);
-    private sealed record SeedRow(string Bib, int? Lane);
+    private sealed record SeedHeat(Guid Id, int Number, HeatStatus Status, List<SeedRow> Athletes, List<int>? Bars, int? Bar);
+    // Result (State.Cis.cs): a track time, field attempts, or vertical "height:marks" pairs; Start: a starting height.
+    private sealed record SeedRow(string Bib, int? Lane, string? Result, int? Start);
     private sealed record SeedLog(DateTimeOffset At, string Bib, string Event, EntryLogAction Action, string UserName);
 }
 
