@@ -116,9 +116,9 @@ public static class CisEndpoints
                     : CisMark.None;
         }
 
-        var clock = heat is { AttemptClockStartedAt: { } at, AttemptClockSeconds: { } seconds, AttemptClockHeatAthleteId: { } up1 }
-            && state.HeatAthletes.TryGetValue(up1, out var upRow)
-            ? new AttemptClockInfo(up1, state.RegistrationOf(upRow).Bib ?? string.Empty, NameOf(state, upRow), seconds, at,
+        var clock = heat is { AttemptClockStartedAt: { } at, AttemptClockSeconds: { } seconds, AttemptClockHeatAthleteId: { } clocked }
+            && state.HeatAthletes.TryGetValue(clocked, out var clockedRow)
+            ? new AttemptClockInfo(clocked, state.RegistrationOf(clockedRow).Bib ?? string.Empty, NameOf(state, clockedRow), seconds, at,
                 seconds - (DateTimeOffset.UtcNow - at).TotalSeconds)
             : null;
         return new CisHeatInfo(ev.Id, round.Number, heat.Number, ev.Name, round.Name, HeatsOf(state, round).Count,

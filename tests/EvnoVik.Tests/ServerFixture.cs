@@ -1,6 +1,7 @@
 using EvnoVik.Desktop.Core.Api;
 using EvnoVik.Stubs;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace EvnoVik.Tests;
 
@@ -22,6 +23,9 @@ public sealed class ServerFixture : IAsyncLifetime
     }
 
     public HttpClient NewHttp() => new() { BaseAddress = Address };
+
+    /// <summary>The stand-in's state, for a write no endpoint makes yet; take <see cref="State.Gate"/> around it.</summary>
+    public State State => app!.Services.GetRequiredService<State>();
 
     /// <summary>An HttpClient carrying the bearer of a seed user: admin, secretary, referee or club (password "pw-" + name).</summary>
     public async Task<HttpClient> SignedInHttpAsync(string user = "secretary")
@@ -65,4 +69,13 @@ public static class Seed
 
     /// <summary>200 m: entries 101-108, six lanes, round 1 without heats (the start list makes them).</summary>
     public static readonly Guid Sprint200 = Guid.Parse("e0000000-0000-0000-0000-000000000005");
+
+    /// <summary>"CIS Day", running, starting before Summer Games; bibs 201-208 (women); 60 m, shot put (in progress, round 2) and pole vault.</summary>
+    public static readonly Guid CisDay = Guid.Parse("c0000000-0000-0000-0000-000000000003");
+
+    /// <summary>60 m heat 2 (heat 1 closed: 201 7.62, 202 7.45, 203 7.80), in progress: 204 7.51, 205 none, 206 7.70.</summary>
+    public static readonly Guid Cis60Heat2 = Guid.Parse("b0000000-0000-0000-0000-000000000602");
+
+    /// <summary>Pole vault: one flight in progress, bar 3.40 (3.00-3.60): 205 o xo, 206 xxx, 207 starts at 3.60, 208 o x at 3.20, 3.40.</summary>
+    public static readonly Guid CisPoleVaultHeat = Guid.Parse("b0000000-0000-0000-0000-000000000801");
 }
