@@ -47,6 +47,7 @@ public static class ResultsServer
         app.MapAppVersions();
         app.MapRealtime();
         app.MapCallRoom();
+        app.MapCis();
         // Each later area adds one line here, app.MapXxx(), defined in its own XxxEndpoints.cs.
         return app;
     }
