@@ -145,6 +145,7 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
             {
                 var round = new Round(r.Id, ev.Id, r.Number, r.Type, r.Name);
                 round.Schedule(e.Date, r.Time);
+                if (r.Qualification is { } rules) round.SetQualificationRules(rules);
                 Rounds.Add(round.Id, round);
                 foreach (var h in r.Heats)
                 {
@@ -155,6 +156,7 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
                     {
                         var row = new HeatAthlete(Guid.NewGuid(), heat.Id, entries[a.Bib].Id, ++position, a.Lane);
                         HeatAthletes.Add(row.Id, row);
+                        if (a.Result is { } result) SeedResult(row, result);
                     }
 
                     if (h.Bars is { } bars) heat.SetBarSchedule(bars);
@@ -183,9 +185,10 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
     private sealed record SeedAthlete(string Bib, string? FirstName, string? LastName, string? Team, Sex Sex, string Club);
     private sealed record SeedEvent(Guid Id, string Code, string Name, DisciplineType Discipline, int? DistanceMetres,
         bool RequiresWind, int TeamSize, Sex Sex, int LaneCount, DateOnly? Date, TimeOnly? Time, List<string> Entries, List<SeedRound> Rounds);
-    private sealed record SeedRound(Guid Id, int Number, RoundType Type, string Name, TimeOnly? Time, List<SeedHeat> Heats);
+    private sealed record SeedRound(Guid Id, int Number, RoundType Type, string Name, TimeOnly? Time, List<SeedHeat> Heats,
+        QualificationRules? Qualification);
     private sealed record SeedHeat(Guid Id, int Number, HeatStatus Status, List<SeedRow> Athletes, List<int>? Bars);
-    private sealed record SeedRow(string Bib, int? Lane);
+    private sealed record SeedRow(string Bib, int? Lane, string? Result);
     private sealed record SeedLog(DateTimeOffset At, string Bib, string Event, EntryLogAction Action, string UserName);
 }
 
