@@ -70,8 +70,8 @@ public static class Seed
     /// 110 m hurdles: round 1 "Heats" (Q 2 + q 2) finished, heat 1 bibs 101-104 in 14.10, 14.30, 14.60, 15.20,
     /// heat 2 bibs 105-108 in 14.20, 14.40, 14.50, 14.90; round 2 "Semi-final" with two empty heats.
     /// </summary>
-    public static readonly Guid Hurdles = Guid.Parse("e0000000-0000-0000-0000-000000000006");
+    public static readonly Guid NextRoundHurdles = Guid.Parse("e0000000-0000-0000-0000-000000000026");
 
     /// <summary>60 m: one round "Heats" without qualification rules, finished: bibs 101, 102, 103 in 7.10, 7.30, 7.20.</summary>
-    public static readonly Guid Sprint60 = Guid.Parse("e0000000-0000-0000-0000-000000000007");
+    public static readonly Guid NextRoundSprint60 = Guid.Parse("e0000000-0000-0000-0000-000000000027");
 }

@@ -23,7 +23,7 @@ public class NextRoundTests(ServerFixture server)
     [Fact]
     public async Task A_finished_round_lists_its_athletes_with_rank_result_and_the_suggested_qualifiers()
     {
-        var (_, vm) = await OpenAsync("secretary", Seed.Hurdles);
+        var (_, vm) = await OpenAsync("secretary", Seed.NextRoundHurdles);
 
         // Q 2 by place in each heat, then q 2 by time: 107 (14.50) and 103 (14.60), not 108 (14.90).
         Assert.Equal(["101", "105", "102", "106", "107", "103", "108", "104"], vm.Rows.Select(r => r.Bib));
@@ -46,7 +46,7 @@ public class NextRoundTests(ServerFixture server)
     [Fact]
     public async Task The_next_round_is_made_from_the_ticked_athletes_and_its_heats_show_in_the_events()
     {
-        var (api, vm) = await OpenAsync("secretary", Seed.Hurdles);
+        var (api, vm) = await OpenAsync("secretary", Seed.NextRoundHurdles);
 
         vm.Rows.Single(r => r.Bib == "108").ManualMark = "qR";
         await vm.GenerateCommand.ExecuteAsync();
@@ -54,21 +54,21 @@ public class NextRoundTests(ServerFixture server)
         Assert.Null(vm.Message);
         Assert.Equal(Loc.F("Next round made: {0} athlete(s) in {1}.", 7, Loc.F("{0} heats", 2)), Assert.Single(reports));
         Assert.Equal("qR", vm.Rows.Single(r => r.Bib == "108").Mark);
-        var heats = (await api.GetEventsAsync(Seed.Competition)).Single(e => e.Id == Seed.Hurdles).Heats.Where(h => h.RoundNumber == 2);
+        var heats = (await api.GetEventsAsync(Seed.Competition)).Single(e => e.Id == Seed.NextRoundHurdles).Heats.Where(h => h.RoundNumber == 2);
         Assert.Equal([(1, HeatStatus.Ready), (2, HeatStatus.Ready)], heats.Select(h => (h.Number, h.Status)));
     }
 
     [Fact]
     public async Task The_administrator_adds_a_round_whose_rules_pick_the_qualifiers_of_the_round_before()
     {
-        var (api, vm) = await OpenAsync("admin", Seed.Sprint60);
+        var (api, vm) = await OpenAsync("admin", Seed.NextRoundSprint60);
         Assert.Empty(vm.Rows);
 
         (vm.NewRoundHeats, vm.NewRoundName, vm.QualifiedByRankText, vm.QualifiedByTimeText, vm.NormText) = ("1", "Final", "1", "1", "7,20");
         await vm.AddRoundCommand.ExecuteAsync();
 
         Assert.Null(vm.Message);
-        var added = (await api.GetRoundsAsync(Seed.Sprint60))[1];
+        var added = (await api.GetRoundsAsync(Seed.NextRoundSprint60))[1];
         Assert.Equal(("Final", "Final", 1, false), (added.Type, added.Name, added.HeatCount, added.Finished));
         // The winner by place, the faster of the two others by time.
         Assert.Equal([("101", "Q"), ("103", "q"), ("102", "")], vm.Rows.Select(x => (x.Bib, x.Mark)));
@@ -77,7 +77,7 @@ public class NextRoundTests(ServerFixture server)
     [Fact]
     public async Task A_user_who_is_not_an_administrator_cannot_add_a_round()
     {
-        var (_, vm) = await OpenAsync("secretary", Seed.Sprint60);
+        var (_, vm) = await OpenAsync("secretary", Seed.NextRoundSprint60);
 
         Assert.False(vm.CanAddRound);
         var refused = await Assert.ThrowsAsync<ApiException>(vm.AddRoundAsync);
@@ -88,11 +88,11 @@ public class NextRoundTests(ServerFixture server)
     public async Task Wind_measured_is_switched_off_and_back_to_the_rule_for_an_event()
     {
         var api = await server.SignedInAsync();
-        async Task<bool> Measured() => (await api.GetEventsAsync(Seed.Competition)).Single(e => e.Id == Seed.Hurdles).WindMeasured;
+        async Task<bool> Measured() => (await api.GetEventsAsync(Seed.Competition)).Single(e => e.Id == Seed.NextRoundHurdles).WindMeasured;
 
-        await api.SetWindMeasuredAsync(Seed.Hurdles, false);
+        await api.SetWindMeasuredAsync(Seed.NextRoundHurdles, false);
         Assert.False(await Measured());
-        await api.SetWindMeasuredAsync(Seed.Hurdles, null);
+        await api.SetWindMeasuredAsync(Seed.NextRoundHurdles, null);
         Assert.True(await Measured());
     }
 }
