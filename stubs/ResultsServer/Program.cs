@@ -49,6 +49,7 @@ public static class ResultsServer
         app.MapCallRoom();
         app.MapCis();
         // Each later area adds one line here, app.MapXxx(), defined in its own XxxEndpoints.cs.
+        app.MapRounds();
         return app;
     }
 }

@@ -20,6 +20,9 @@ public sealed partial class State
         if (discipline is DisciplineType.Track or DisciplineType.Relay)
         {
             TrackResults[row.Id] = new TrackResult(Guid.NewGuid(), row.Id, TrackTime.TryParseMilliseconds(result)!.Value, null, null, null, ResultSource.Manual);
+            // The heat is ranked again with each time.
+            var rows = HeatAthletes.Values.Where(x => x.HeatId == row.HeatId).ToList();
+            new TrackResultService().ApplyHeatRanking(rows, [.. rows.Where(x => TrackResults.ContainsKey(x.Id)).Select(x => TrackResults[x.Id])]);
         }
         else if (discipline == DisciplineType.VerticalJump)
         {

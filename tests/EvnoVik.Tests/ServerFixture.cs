@@ -84,4 +84,13 @@ public static class Seed
 
     /// <summary>Pole vault: one flight in progress, bar 3.40 (3.00-3.60): 205 o xo, 206 xxx, 207 starts at 3.60, 208 o x at 3.20, 3.40.</summary>
     public static readonly Guid CisPoleVaultHeat = Guid.Parse("b0000000-0000-0000-0000-000000001801");
+
+    /// <summary>
+    /// 110 m hurdles: round 1 "Heats" (Q 2 + q 2) finished, heat 1 bibs 101-104 in 14.10, 14.30, 14.60, 15.20,
+    /// heat 2 bibs 105-108 in 14.20, 14.40, 14.50, 14.90; round 2 "Semi-final" with two empty heats.
+    /// </summary>
+    public static readonly Guid NextRoundHurdles = Guid.Parse("e0000000-0000-0000-0000-000000000026");
+
+    /// <summary>60 m: one round "Heats" without qualification rules, finished: bibs 101, 102, 103 in 7.10, 7.30, 7.20.</summary>
+    public static readonly Guid NextRoundSprint60 = Guid.Parse("e0000000-0000-0000-0000-000000000027");
 }
