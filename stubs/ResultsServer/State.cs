@@ -131,6 +131,7 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
             Definitions.Add(definition.Id, definition);
             var ev = new CompetitionEvent(e.Id, c.Id, definition.Id, e.Name, e.Sex, e.LaneCount);
             ev.Schedule(e.Date, e.Time);
+            if (e.AttemptRules is { } rules) ev.SetAttemptRules(rules);
             Events.Add(ev.Id, ev);
 
             var entries = new Dictionary<string, EventEntry>();
@@ -182,7 +183,8 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
         List<SeedAthlete> Athletes, List<SeedEvent> Events, List<SeedLog> EntryLog);
     private sealed record SeedAthlete(string Bib, string? FirstName, string? LastName, string? Team, Sex Sex, string Club);
     private sealed record SeedEvent(Guid Id, string Code, string Name, DisciplineType Discipline, int? DistanceMetres,
-        bool RequiresWind, int TeamSize, Sex Sex, int LaneCount, DateOnly? Date, TimeOnly? Time, List<string> Entries, List<SeedRound> Rounds);
+        bool RequiresWind, int TeamSize, Sex Sex, int LaneCount, DateOnly? Date, TimeOnly? Time, List<string> Entries, List<SeedRound> Rounds,
+        AttemptRules? AttemptRules);
     private sealed record SeedRound(Guid Id, int Number, RoundType Type, string Name, TimeOnly? Time, List<SeedHeat> Heats);
     private sealed record SeedHeat(Guid Id, int Number, HeatStatus Status, List<SeedRow> Athletes, List<int>? Bars);
     private sealed record SeedRow(string Bib, int? Lane);

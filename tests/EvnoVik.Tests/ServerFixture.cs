@@ -65,4 +65,10 @@ public static class Seed
 
     /// <summary>200 m: entries 101-108, six lanes, round 1 without heats (the start list makes them).</summary>
     public static readonly Guid Sprint200 = Guid.Parse("e0000000-0000-0000-0000-000000000005");
+
+    /// <summary>Triple jump: one flight, bibs 102, 104, 106, in progress; 3 attempts, the best 2 go on after the first.</summary>
+    public static readonly Guid TripleJumpHeat = Guid.Parse("b0000000-0000-0000-0000-000000000601");
+
+    /// <summary>Shot put: one flight, bibs 106, 108, in progress (a test closes it).</summary>
+    public static readonly Guid ShotPutHeat = Guid.Parse("b0000000-0000-0000-0000-000000000701");
 }
