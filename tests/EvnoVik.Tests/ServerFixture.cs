@@ -71,4 +71,7 @@ public static class Seed
 
     /// <summary>Shot put: one flight, bibs 106, 108, in progress (a test closes it).</summary>
     public static readonly Guid ShotPutHeat = Guid.Parse("b0000000-0000-0000-0000-000000000701");
+
+    /// <summary>Discus: one flight, bibs 101-106, in progress (the infield display test throws in it).</summary>
+    public static readonly Guid DiscusHeat = Guid.Parse("b0000000-0000-0000-0000-000000000801");
 }
