@@ -67,11 +67,11 @@ public static class Seed
     public static readonly Guid Sprint200 = Guid.Parse("e0000000-0000-0000-0000-000000000005");
 
     /// <summary>Triple jump: one flight, bibs 102, 104, 106, in progress; 3 attempts, the best 2 go on after the first.</summary>
-    public static readonly Guid TripleJumpHeat = Guid.Parse("b0000000-0000-0000-0000-000000000601");
+    public static readonly Guid TripleJumpHeat = Guid.Parse("b0000000-0000-0000-0000-000000003601");
 
     /// <summary>Shot put: one flight, bibs 106, 108, in progress (a test closes it).</summary>
-    public static readonly Guid ShotPutHeat = Guid.Parse("b0000000-0000-0000-0000-000000000701");
+    public static readonly Guid ShotPutHeat = Guid.Parse("b0000000-0000-0000-0000-000000003701");
 
     /// <summary>Discus: one flight, bibs 101-106, in progress (the infield display test throws in it).</summary>
-    public static readonly Guid DiscusHeat = Guid.Parse("b0000000-0000-0000-0000-000000000801");
+    public static readonly Guid DiscusHeat = Guid.Parse("b0000000-0000-0000-0000-000000003801");
 }
