@@ -50,6 +50,8 @@ public static class ResultsServer
         app.MapCis();
         // Each later area adds one line here, app.MapXxx(), defined in its own XxxEndpoints.cs.
         app.MapRounds();
+        app.MapField();
+        app.MapAttemptClock();
         return app;
     }
 }
