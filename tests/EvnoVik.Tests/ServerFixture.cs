@@ -68,8 +68,8 @@ public static class Seed
 
     /// <summary>Pole vault: three flights of one final, all in progress, no bar: 101-103 (the bar, starting
     /// heights), 104-106 (attempts, closed by its test), 107-108 (the jump-off).</summary>
-    public static readonly Guid PoleVault = Guid.Parse("e0000000-0000-0000-0000-000000000006");
-    public static readonly Guid PoleVaultBarFlight = Guid.Parse("b0000000-0000-0000-0000-000000000601");
-    public static readonly Guid PoleVaultAttemptsFlight = Guid.Parse("b0000000-0000-0000-0000-000000000602");
-    public static readonly Guid PoleVaultJumpOffFlight = Guid.Parse("b0000000-0000-0000-0000-000000000603");
+    public static readonly Guid PoleVault = Guid.Parse("e0000000-0000-0000-0000-000000000046");
+    public static readonly Guid PoleVaultBarFlight = Guid.Parse("b0000000-0000-0000-0000-000000004601");
+    public static readonly Guid PoleVaultAttemptsFlight = Guid.Parse("b0000000-0000-0000-0000-000000004602");
+    public static readonly Guid PoleVaultJumpOffFlight = Guid.Parse("b0000000-0000-0000-0000-000000004603");
 }
