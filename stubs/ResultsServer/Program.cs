@@ -48,10 +48,11 @@ public static class ResultsServer
         app.MapRealtime();
         app.MapCallRoom();
         app.MapCis();
-        // Each later area adds one line here, app.MapXxx(), defined in its own XxxEndpoints.cs.
         app.MapRounds();
         app.MapField();
         app.MapAttemptClock();
+        app.MapVertical();
+        // Each later area adds one line here, app.MapXxx(), defined in its own XxxEndpoints.cs.
         return app;
     }
 }

@@ -102,4 +102,11 @@ public static class Seed
 
     /// <summary>Discus: one flight, bibs 101-106, in progress (the infield display test throws in it).</summary>
     public static readonly Guid DiscusHeat = Guid.Parse("b0000000-0000-0000-0000-000000003801");
+
+    /// <summary>Pole vault: three flights of one final, all in progress, no bar: 101-103 (the bar, starting
+    /// heights), 104-106 (attempts, closed by its test), 107-108 (the jump-off).</summary>
+    public static readonly Guid PoleVault = Guid.Parse("e0000000-0000-0000-0000-000000000046");
+    public static readonly Guid PoleVaultBarFlight = Guid.Parse("b0000000-0000-0000-0000-000000004601");
+    public static readonly Guid PoleVaultAttemptsFlight = Guid.Parse("b0000000-0000-0000-0000-000000004602");
+    public static readonly Guid PoleVaultJumpOffFlight = Guid.Parse("b0000000-0000-0000-0000-000000004603");
 }
