@@ -47,6 +47,7 @@ public static class ResultsServer
         app.MapAppVersions();
         app.MapRealtime();
         // Each later area adds one line here, app.MapXxx(), defined in its own XxxEndpoints.cs.
+        app.MapTrack();
         return app;
     }
 }
