@@ -48,6 +48,7 @@ public static class ResultsServer
         app.MapRealtime();
         // Each later area adds one line here, app.MapXxx(), defined in its own XxxEndpoints.cs.
         app.MapTrack();
+        app.MapTiming();
         return app;
     }
 }

@@ -65,4 +65,9 @@ public static class Seed
 
     /// <summary>200 m: entries 101-108, six lanes, round 1 without heats (the start list makes them).</summary>
     public static readonly Guid Sprint200 = Guid.Parse("e0000000-0000-0000-0000-000000000005");
+
+    /// <summary>110 m hurdles, for the timing programs: heat 1 bibs 101-103, 107, 108 in lanes 3-7, heat 2 bibs 104-106 in lanes 3-5, both Ready.</summary>
+    public static readonly Guid Hurdles = Guid.Parse("e0000000-0000-0000-0000-000000000006");
+    public static readonly Guid HurdlesHeat1 = Guid.Parse("b0000000-0000-0000-0000-000000000601");
+    public static readonly Guid HurdlesHeat2 = Guid.Parse("b0000000-0000-0000-0000-000000000602");
 }

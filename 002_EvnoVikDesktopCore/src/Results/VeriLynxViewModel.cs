@@ -172,10 +172,13 @@ public sealed class VeriLynxViewModel : ObservableObject, IDisposable
                 await stream.CopyToAsync(memory);
                 picture = memory.ToArray();
                 // A complete JPEG ends with the FF D9 end-of-image marker. It is marked before the
-                // upload so parallel events for the same write return early; otherwise it is read
-                // again on the next try.
+                // upload so parallel events for the same write return early (only the call whose
+                // mark takes sends it); otherwise it is read again on the next try.
                 if (picture.Length >= 4 && picture[^2] == 0xFF && picture[^1] == 0xD9)
-                    _sent[path] = written;
+                {
+                    if (!(_sent.TryGetValue(path, out var had) ? had < written && _sent.TryUpdate(path, written, had) : _sent.TryAdd(path, written)))
+                        return;
+                }
                 else
                     picture = null;
             }

@@ -17,6 +17,7 @@ public sealed class TeleTimingListener : IDisposable
         [
             ("off", "Väljas"),
             ("scoreboard-serial", "Tablooväljund, jooksev aeg (jadaport)"),
+            ("omega", "Omega ajavõtuseade (jadaport)"),
             ("scoreboard-udp", "Tablooväljund, jooksev aeg (võrk, UDP)"),
             ("scoreboard-tcp", "Tablooväljund, jooksev aeg (võrk, TCP)")
         ];

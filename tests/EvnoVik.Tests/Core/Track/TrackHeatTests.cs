@@ -21,6 +21,12 @@ public static class TrackHeats
     }
 
     public static TrackRowViewModel Row(this TrackHeatViewModel vm, string bib) => vm.Rows.Single(x => x.Bib == bib);
+
+    /// <summary>Waits for what a watcher, a timer or a socket brings about, at most ten seconds.</summary>
+    public static async Task Until(Func<bool> done)
+    {
+        for (var i = 0; i < 100 && !done(); i++) await Task.Delay(100);
+    }
 }
 
 [Collection(ServerCollection.Name)]
