@@ -67,7 +67,7 @@ public static class Seed
     public static readonly Guid Sprint200 = Guid.Parse("e0000000-0000-0000-0000-000000000005");
 
     /// <summary>110 m hurdles, for the timing programs: heat 1 bibs 101-103, 107, 108 in lanes 3-7, heat 2 bibs 104-106 in lanes 3-5, both Ready.</summary>
-    public static readonly Guid Hurdles = Guid.Parse("e0000000-0000-0000-0000-000000000006");
-    public static readonly Guid HurdlesHeat1 = Guid.Parse("b0000000-0000-0000-0000-000000000601");
-    public static readonly Guid HurdlesHeat2 = Guid.Parse("b0000000-0000-0000-0000-000000000602");
+    public static readonly Guid TimingHurdles = Guid.Parse("e0000000-0000-0000-0000-000000000056");
+    public static readonly Guid TimingHurdlesHeat1 = Guid.Parse("b0000000-0000-0000-0000-000000005601");
+    public static readonly Guid TimingHurdlesHeat2 = Guid.Parse("b0000000-0000-0000-0000-000000005602");
 }

@@ -35,7 +35,7 @@ public class TrackTimingTests(ServerFixture server)
     [Fact]
     public async Task A_FinishLynx_result_file_gives_times_places_flags_reactions_wind_and_its_picture()
     {
-        var (vm, _, api) = await TrackHeats.OpenAsync(server, Seed.HurdlesHeat1, timing: Timing(1, out var folder));
+        var (vm, _, api) = await TrackHeats.OpenAsync(server, Seed.TimingHurdlesHeat1, timing: Timing(1, out var folder));
         File.WriteAllText(Path.Combine(folder, "6-1-1.lif"), """
             6,1,1,110 m hurdles men,+1.3,m/s
             1,102,4,Mets,Mart,PKJK,13.874,,,0.156
@@ -48,7 +48,7 @@ public class TrackTimingTests(ServerFixture server)
 
         await vm.ImportLynxCommand.ExecuteAsync();
 
-        var (reloaded, _, _) = await TrackHeats.OpenAsync(server, Seed.HurdlesHeat1);
+        var (reloaded, _, _) = await TrackHeats.OpenAsync(server, Seed.TimingHurdlesHeat1);
         Assert.Equal(("13.88", "1", "0.156"), (reloaded.Row("102").TimeText, reloaded.Row("102").RankText, reloaded.Row("102").ReactionText));
         Assert.Equal(("14.02", "2"), (reloaded.Row("101").TimeText, reloaded.Row("101").RankText));
         Assert.Equal([ParticipationStatus.Dns, ParticipationStatus.Dnf, ParticipationStatus.Dq], new[] { "103", "107", "108" }.Select(b => reloaded.Row(b).Status));
@@ -59,7 +59,7 @@ public class TrackTimingTests(ServerFixture server)
     [Fact]
     public async Task With_AutoLynx_on_a_new_result_file_is_taken_in_by_itself()
     {
-        var (vm, _, _) = await TrackHeats.OpenAsync(server, Seed.HurdlesHeat2, timing: Timing(2, out var folder));
+        var (vm, _, _) = await TrackHeats.OpenAsync(server, Seed.TimingHurdlesHeat2, timing: Timing(2, out var folder));
         vm.AutoLynx = true;
 
         File.WriteAllText(Path.Combine(folder, "6-1-2.lif"), "6,1,2,110 m hurdles men,nwi,\r\n1,105,4,Lepp,Andres,PKJK,14.1\r\n2,104,3,Saar,Peeter,LSK,14.3\r\n");
@@ -74,7 +74,7 @@ public class TrackTimingTests(ServerFixture server)
     {
         var timing = Timing(2, out var folder);
         timing.Settings.ReactimeFile = Path.Combine(folder, "006_1_02.RIF");
-        var (vm, _, _) = await TrackHeats.OpenAsync(server, Seed.HurdlesHeat2, timing: timing);
+        var (vm, _, _) = await TrackHeats.OpenAsync(server, Seed.TimingHurdlesHeat2, timing: timing);
         File.WriteAllText(timing.Settings.ReactimeFile, "Lane;Bib;Reaction\r\n3;104;0.145\r\n5;106;s0.098\r\n");
 
         await vm.ImportReactionsCommand.ExecuteAsync();
