@@ -52,7 +52,8 @@ public static class ResultsServer
         app.MapField();
         app.MapAttemptClock();
         app.MapVertical();
-        // Each later area adds one line here, app.MapXxx(), defined in its own XxxEndpoints.cs.
+        app.MapTrack();
+        app.MapTiming();
         return app;
     }
 }
