@@ -1,7 +1,6 @@
 using EvnoVik.Desktop.Core.Api;
 using EvnoVik.Desktop.Core.Cis;
 using EvnoVik.Desktop.Core.Localization;
-using EvnoVik.Domain.Results.Track;
 
 namespace EvnoVik.Tests.Cis;
 
@@ -113,10 +112,9 @@ public class CisPageTests(ServerFixture server)
     {
         var vm = await OpenAsync(server);
         await vm.ChooseAsync(vm.Timetable[0]);
-        // The track results call is another area's; the result goes into the state it writes.
-        var state = server.State;
+        var api = await server.SignedInAsync();
         var row = RowOf(Seed.Cis60Heat2, "205");
-        lock (state.Gate) state.TrackResults[row] = new TrackResult(Guid.NewGuid(), row, 7990, null, null, null, ResultSource.Manual);
+        await api.SubmitTrackResultAsync(Seed.Cis60Heat2, row, 7990, null, null);
         try
         {
             await vm.RefreshCommand.ExecuteAsync();
@@ -126,7 +124,7 @@ public class CisPageTests(ServerFixture server)
         }
         finally
         {
-            lock (state.Gate) state.TrackResults.Remove(row);
+            await api.ClearTrackResultAsync(Seed.Cis60Heat2, row);
         }
     }
 
