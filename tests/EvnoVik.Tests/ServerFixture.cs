@@ -114,4 +114,9 @@ public static class Seed
     public static readonly Guid TimingHurdles = Guid.Parse("e0000000-0000-0000-0000-000000000056");
     public static readonly Guid TimingHurdlesHeat1 = Guid.Parse("b0000000-0000-0000-0000-000000005601");
     public static readonly Guid TimingHurdlesHeat2 = Guid.Parse("b0000000-0000-0000-0000-000000005602");
+
+    /// <summary>The offline desk's heats, all in progress: 150 m bibs 101-104, long jump 101-102, high jump 101-102 with the bar at 1.50.</summary>
+    public static readonly Guid OfflineTrackHeat = Guid.Parse("b0000000-0000-0000-0000-000000006601");
+    public static readonly Guid OfflineFieldHeat = Guid.Parse("b0000000-0000-0000-0000-000000006701");
+    public static readonly Guid OfflineVerticalHeat = Guid.Parse("b0000000-0000-0000-0000-000000006801");
 }
