@@ -28,7 +28,7 @@ public static class CisEndpoints
                 var round = state.Rounds.Values.SingleOrDefault(r => r.CompetitionEventId == e && r.Number == n)
                     ?? throw new KeyNotFoundException("The event has no such round.");
                 var discipline = state.Definitions[ev.EventDefinitionId].DisciplineType;
-                var heats = HeatsOf(state, round);
+                var heats = state.HeatsOf(round);
                 var rows = heats.SelectMany(h => RowsOf(state, h)).ToList();
                 // Each heat ranked on its own; the summary ranks them together (track: by time, then heat rank).
                 var heatRanks = heats.SelectMany(h => Ranks(state, discipline, RowsOf(state, h))).ToDictionary(x => x.Key, x => x.Value);
@@ -59,13 +59,13 @@ public static class CisEndpoints
             .ToList();
         var timetable = rounds.Select(x =>
         {
-            var heats = HeatsOf(state, x.Round);
+            var heats = state.HeatsOf(x.Round);
             return new TimetableRowInfo(x.Event.Id, x.Event.Name, DisciplineOf(state, x.Event).To<Api.DisciplineType>(), x.Round.Number,
                 x.Round.Name, rounds.Count(o => o.Event.Id == x.Event.Id), x.Round.ScheduledDate ?? x.Event.ScheduledDate,
                 x.Round.ScheduledTime ?? x.Event.ScheduledTime, heats.Count, heats.Any(h => h.Status == HeatStatus.Closed),
                 heats.Count > 0 && heats.All(h => h.Status == HeatStatus.Closed));
         }).ToList();
-        var running = rounds.SelectMany(x => HeatsOf(state, x.Round).Where(h => h.Status == HeatStatus.InProgress).Select(h => (x.Round, x.Event, Heat: h)))
+        var running = rounds.SelectMany(x => state.HeatsOf(x.Round).Where(h => h.Status == HeatStatus.InProgress).Select(h => (x.Round, x.Event, Heat: h)))
             .OrderBy(x => x.Heat.ActualStart)
             .Select(x => Running(state, x.Event, x.Round, x.Heat))
             .ToList();
@@ -121,13 +121,10 @@ public static class CisEndpoints
             ? new AttemptClockInfo(clocked, state.RegistrationOf(clockedRow).Bib ?? string.Empty, NameOf(state, clockedRow), seconds, at,
                 seconds - (DateTimeOffset.UtcNow - at).TotalSeconds)
             : null;
-        return new CisHeatInfo(ev.Id, round.Number, heat.Number, ev.Name, round.Name, HeatsOf(state, round).Count,
+        return new CisHeatInfo(ev.Id, round.Number, heat.Number, ev.Name, round.Name, state.HeatsOf(round).Count,
             discipline.To<Api.DisciplineType>(), last, now, next, mark, roundText!, bar!, clock,
             discipline == DisciplineType.VerticalJump ? heat.BarHeights() : null, heat.BarHeightCentimetres, later);
     }
-
-    private static List<Heat> HeatsOf(State state, Round round) =>
-        state.Heats.Values.Where(h => h.RoundId == round.Id).OrderBy(h => h.Number).ToList();
 
     private static List<HeatAthlete> RowsOf(State state, Heat heat) =>
         state.HeatAthletes.Values.Where(r => r.HeatId == heat.Id).OrderBy(r => r.StartingPosition).ToList();

@@ -24,7 +24,7 @@ public static class FieldEndpoints
             lock (state.Gate)
             {
                 var heat = state.Heats[h];
-                var row = RowOf(state, heat, body.HeatAthleteId);
+                var row = state.RowOf(heat, body.HeatAthleteId);
                 var attempt = new FieldAttempt(Guid.NewGuid(), row.Id, body.AttemptNumber,
                     body.Outcome.To<FieldAttemptOutcome>(), body.DistanceCentimetres, body.Wind);
                 attempt.MarkRecorded(DateTimeOffset.UtcNow);
@@ -42,7 +42,7 @@ public static class FieldEndpoints
             lock (state.Gate)
             {
                 var heat = state.Heats[h];
-                var row = RowOf(state, heat, ha);
+                var row = state.RowOf(heat, ha);
                 if (state.FieldAttempts.RemoveAll(a => a.HeatAthleteId == row.Id && a.AttemptNumber == n) == 0)
                     throw new KeyNotFoundException($"No attempt {n}.");
                 state.Changed("FieldAttemptRemoved", heat);
@@ -56,7 +56,7 @@ public static class FieldEndpoints
             lock (state.Gate)
             {
                 var heat = state.Heats[h];
-                RowOf(state, heat, ha).SetParticipationStatus(body.Status.To<EvnoVik.Domain.Athletes.ParticipationStatus>(), body.Reason);
+                state.RowOf(heat, ha).SetParticipationStatus(body.Status.To<EvnoVik.Domain.Athletes.ParticipationStatus>(), body.Reason);
                 state.Changed("ParticipationStatus", heat);
             }
 
@@ -68,7 +68,7 @@ public static class FieldEndpoints
             lock (state.Gate)
             {
                 var heat = state.Heats[h];
-                RowOf(state, heat, ha).SetOutOfCompetition(body.OutOfCompetition);
+                state.RowOf(heat, ha).SetOutOfCompetition(body.OutOfCompetition);
                 state.Changed("OutOfCompetition", heat);
             }
 
@@ -89,11 +89,6 @@ public static class FieldEndpoints
             return Results.NoContent();
         });
     }
-
-    /// <summary>The heat's own row; another heat's counts as unknown.</summary>
-    private static HeatAthlete RowOf(State state, Heat heat, Guid heatAthleteId) =>
-        state.HeatAthletes[heatAthleteId] is { } row && row.HeatId == heat.Id ? row
-            : throw new KeyNotFoundException("The athlete is not in this heat.");
 
     private static Api.FieldHeatInfo Flight(State state, Heat heat)
     {

@@ -20,6 +20,19 @@ public sealed partial class State
     public HeatAthlete RowOf(Heat heat, Guid heatAthleteId) =>
         HeatAthletes[heatAthleteId] is { } row && row.HeatId == heat.Id ? row : throw new KeyNotFoundException("The athlete is not in this heat.");
 
+    /// <summary>One write to a heat under the gate, told to the hub after it.</summary>
+    public IResult Write(Guid heatId, string type, Action<Heat> write)
+    {
+        lock (Gate)
+        {
+            var heat = Heats[heatId];
+            write(heat);
+            Changed(type, heat);
+        }
+
+        return Results.NoContent();
+    }
+
     /// <summary>The heat's times rounded as the heat shows them.</summary>
     public TimePrecision PrecisionOf(Heat heat)
     {

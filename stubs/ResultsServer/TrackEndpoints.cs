@@ -21,19 +21,19 @@ public static class TrackEndpoints
         });
 
         // The life cycle, for a heat of any kind: a close from InProgress goes through ReadyToClose.
-        app.MapPost("api/heats/{h:guid}/start", (Guid h, State state) => Write(state, h, "HeatStarted", heat => heat.Start(DateTimeOffset.UtcNow)));
-        app.MapPost("api/heats/{h:guid}/close", (Guid h, State state) => Write(state, h, "HeatClosed", heat =>
+        app.MapPost("api/heats/{h:guid}/start", (Guid h, State state) => state.Write(h, "HeatStarted", heat => heat.Start(DateTimeOffset.UtcNow)));
+        app.MapPost("api/heats/{h:guid}/close", (Guid h, State state) => state.Write(h, "HeatClosed", heat =>
         {
             if (heat.Status == HeatStatus.InProgress) heat.MarkReadyToClose();
             heat.Close(DateTimeOffset.UtcNow);
         }));
         // Reopening and confirming are for those who may confirm results, as the client offers them.
         app.MapPost("api/heats/{h:guid}/reopen", (Guid h, HttpContext ctx, State state) =>
-            MayConfirm(ctx) ? Write(state, h, "HeatReopened", heat => heat.Reopen()) : Results.StatusCode(403));
+            MayConfirm(ctx) ? state.Write(h, "HeatReopened", heat => heat.Reopen()) : Results.StatusCode(403));
         app.MapPost("api/heats/{h:guid}/results/checked", (Guid h, HttpContext ctx, State state) =>
-            MayConfirm(ctx) ? Write(state, h, "ResultsChecked", heat => heat.MarkResultsChecked()) : Results.StatusCode(403));
+            MayConfirm(ctx) ? state.Write(h, "ResultsChecked", heat => heat.MarkResultsChecked()) : Results.StatusCode(403));
         app.MapPost("api/heats/{h:guid}/results/official", (Guid h, HttpContext ctx, State state) =>
-            MayConfirm(ctx) ? Write(state, h, "ResultsOfficial", heat => heat.MarkResultsOfficial()) : Results.StatusCode(403));
+            MayConfirm(ctx) ? state.Write(h, "ResultsOfficial", heat => heat.MarkResultsOfficial()) : Results.StatusCode(403));
 
         app.MapGet("api/heats/{h:guid}/settings", (Guid h, State state) =>
         {
@@ -45,14 +45,14 @@ public static class TrackEndpoints
         });
 
         // Null remarks leave the remarks as they are.
-        app.MapPut("api/heats/{h:guid}/settings", (Guid h, Api.HeatSettingsInfo body, State state) => Write(state, h, "HeatSettingsChanged", heat =>
+        app.MapPut("api/heats/{h:guid}/settings", (Guid h, Api.HeatSettingsInfo body, State state) => state.Write(h, "HeatSettingsChanged", heat =>
         {
             heat.SetSettings(body.Wind, body.HandTimed, body.HeadReferee, body.Secretary);
             if (body.Remarks is not null) heat.SetRemarks(body.Remarks);
         }));
 
         // The time is shown rounded up to the heat's precision; the time as given breaks ties.
-        app.MapPut("api/heats/{h:guid}/results", (Guid h, ResultBody body, State state) => Write(state, h, "ResultChanged", heat =>
+        app.MapPut("api/heats/{h:guid}/results", (Guid h, ResultBody body, State state) => state.Write(h, "ResultChanged", heat =>
         {
             var row = state.RowOf(heat, body.HeatAthleteId);
             var source = body.Source is null ? ResultSource.Manual : Enum.TryParse<ResultSource>(body.Source, out var s) ? s : ResultSource.Imported;
@@ -62,26 +62,26 @@ public static class TrackEndpoints
             state.Rerank(heat);
         }));
 
-        app.MapDelete("api/heats/{h:guid}/athletes/{ha:guid}/result", (Guid h, Guid ha, State state) => Write(state, h, "ResultChanged", heat =>
+        app.MapDelete("api/heats/{h:guid}/athletes/{ha:guid}/result", (Guid h, Guid ha, State state) => state.Write(h, "ResultChanged", heat =>
         {
             state.TrackResults.Remove(state.RowOf(heat, ha).Id);
             state.Rerank(heat);
         }));
 
-        app.MapPut("api/heats/{h:guid}/athletes/{ha:guid}/status", (Guid h, Guid ha, StatusBody body, State state) => Write(state, h, "ResultChanged", heat =>
+        app.MapPut("api/heats/{h:guid}/athletes/{ha:guid}/status", (Guid h, Guid ha, StatusBody body, State state) => state.Write(h, "ResultChanged", heat =>
         {
             state.RowOf(heat, ha).SetParticipationStatus(body.Status.To<ParticipationStatus>(), body.Reason);
             state.Rerank(heat);
         }));
 
         app.MapPut("api/heats/{h:guid}/athletes/{ha:guid}/out-of-competition", (Guid h, Guid ha, OutOfCompetitionBody body, State state) =>
-            Write(state, h, "ResultChanged", heat =>
+            state.Write(h, "ResultChanged", heat =>
             {
                 state.RowOf(heat, ha).SetOutOfCompetition(body.OutOfCompetition);
                 state.Rerank(heat);
             }));
 
-        app.MapPut("api/heats/{h:guid}/reaction-times", (Guid h, ReactionTimesBody body, State state) => Write(state, h, "ResultChanged", heat =>
+        app.MapPut("api/heats/{h:guid}/reaction-times", (Guid h, ReactionTimesBody body, State state) => state.Write(h, "ResultChanged", heat =>
         {
             // All rows are found before any changes, so an unknown one changes nothing.
             var rows = body.ReactionTimes.Select(x => (Row: state.RowOf(heat, x.HeatAthleteId), x.ReactionTimeMilliseconds)).ToList();
@@ -95,7 +95,7 @@ public static class TrackEndpoints
             var picture = memory.ToArray();
             // The type is read from the bytes; anything but a JPEG or a PNG is refused by the picture itself.
             var type = HeatPhotoFinish.ContentTypeOf(picture) ?? string.Empty;
-            return Write(state, h, "PhotoFinishChanged", heat =>
+            return state.Write(h, "PhotoFinishChanged", heat =>
             {
                 if (state.PhotoFinishes.TryGetValue(heat.Id, out var photo)) photo.Replace(type, picture, DateTimeOffset.UtcNow);
                 else state.PhotoFinishes[heat.Id] = new HeatPhotoFinish(Guid.NewGuid(), heat.Id, type, picture, DateTimeOffset.UtcNow);
@@ -136,7 +136,7 @@ public static class TrackEndpoints
         });
 
         app.MapPost("api/heats/{h:guid}/athletes/{ha:guid}/red-card", (Guid h, Guid ha, NoteBody body, State state) =>
-            Write(state, h, "CardGiven", heat => state.RegistrationOf(state.RowOf(heat, ha)).GiveRedCard(body.Note, heat.Id)));
+            state.Write(h, "CardGiven", heat => state.RegistrationOf(state.RowOf(heat, ha)).GiveRedCard(body.Note, heat.Id)));
 
         // The heat records its first false start; in a combined event that one is a warning, any
         // other false start disqualifies.
@@ -175,7 +175,7 @@ public static class TrackEndpoints
             }
         });
 
-        app.MapPut("api/heats/{h:guid}/athletes/{ha:guid}/runners", (Guid h, Guid ha, RunnersBody body, State state) => Write(state, h, "RunnersChanged", heat =>
+        app.MapPut("api/heats/{h:guid}/athletes/{ha:guid}/runners", (Guid h, Guid ha, RunnersBody body, State state) => state.Write(h, "RunnersChanged", heat =>
         {
             var row = state.RowOf(heat, ha);
             var runners = body.AthleteIds.Select(id => id is { } x ? state.Athletes[x].Id : (Guid?)null).ToList();
@@ -187,19 +187,6 @@ public static class TrackEndpoints
     }
 
     private static bool MayConfirm(HttpContext ctx) => ctx.User.IsInRole("Secretary") || ctx.User.IsInRole("Administrator");
-
-    /// <summary>One write to a heat under the gate, told to the hub after it.</summary>
-    private static IResult Write(State state, Guid h, string type, Action<Heat> write)
-    {
-        lock (state.Gate)
-        {
-            var heat = state.Heats[h];
-            write(heat);
-            state.Changed(type, heat);
-        }
-
-        return Results.NoContent();
-    }
 
     private static Api.TrackHeatInfo Info(State state, Heat heat)
     {

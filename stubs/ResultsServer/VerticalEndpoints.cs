@@ -19,10 +19,10 @@ public static class VerticalEndpoints
         });
 
         // The attempt number counts on from the athlete's attempts at that height; three failures in a row put them out.
-        app.MapPost("api/heats/{h:guid}/vertical/attempts", (Guid h, AttemptBody body, State state) => Write(state, h, "VerticalAttempt", heat =>
+        app.MapPost("api/heats/{h:guid}/vertical/attempts", (Guid h, AttemptBody body, State state) => state.Write(h, "VerticalAttempt", heat =>
         {
             InProgress(heat);
-            var mine = AttemptsOf(state, RowOf(state, heat, body.HeatAthleteId).Id);
+            var mine = AttemptsOf(state, state.RowOf(heat, body.HeatAthleteId).Id);
             if (Ranking.IsEliminated(Records(mine))) throw new DomainException("The athlete is out: three failures in a row.");
             var attempt = new VerticalAttempt(Guid.NewGuid(), body.HeatAthleteId, body.HeightCentimetres,
                 mine.Count(x => x.HeightCentimetres == body.HeightCentimetres) + 1, body.Outcome.To<VerticalAttemptOutcome>());
@@ -30,18 +30,18 @@ public static class VerticalEndpoints
             state.VerticalAttempts.Add(attempt);
         }));
 
-        app.MapDelete("api/heats/{h:guid}/vertical/athletes/{ha:guid}/attempts/last", (Guid h, Guid ha, State state) => Write(state, h, "VerticalAttempt", heat =>
-            state.VerticalAttempts.Remove(AttemptsOf(state, RowOf(state, heat, ha).Id).LastOrDefault()
+        app.MapDelete("api/heats/{h:guid}/vertical/athletes/{ha:guid}/attempts/last", (Guid h, Guid ha, State state) => state.Write(h, "VerticalAttempt", heat =>
+            state.VerticalAttempts.Remove(AttemptsOf(state, state.RowOf(heat, ha).Id).LastOrDefault()
                 ?? throw new DomainException("The athlete has no attempt to take back."))));
 
-        app.MapPut("api/heats/{h:guid}/vertical/athletes/{ha:guid}/status", (Guid h, Guid ha, StatusBody body, State state) => Write(state, h, "VerticalStatus", heat =>
-            RowOf(state, heat, ha).SetParticipationStatus(body.Status.To<ParticipationStatus>(), body.Reason)));
+        app.MapPut("api/heats/{h:guid}/vertical/athletes/{ha:guid}/status", (Guid h, Guid ha, StatusBody body, State state) => state.Write(h, "VerticalStatus", heat =>
+            state.RowOf(heat, ha).SetParticipationStatus(body.Status.To<ParticipationStatus>(), body.Reason)));
 
         app.MapPut("api/heats/{h:guid}/vertical/athletes/{ha:guid}/out-of-competition", (Guid h, Guid ha, OutOfCompetitionBody body, State state) =>
-            Write(state, h, "VerticalStatus", heat => RowOf(state, heat, ha).SetOutOfCompetition(body.OutOfCompetition)));
+            state.Write(h, "VerticalStatus", heat => state.RowOf(heat, ha).SetOutOfCompetition(body.OutOfCompetition)));
 
         // The ranks of the standing are written on the rows.
-        app.MapPost("api/heats/{h:guid}/vertical/close", (Guid h, State state) => Write(state, h, "HeatClosed", heat =>
+        app.MapPost("api/heats/{h:guid}/vertical/close", (Guid h, State state) => state.Write(h, "HeatClosed", heat =>
         {
             foreach (var (row, info) in Standing(state, heat).Rows)
                 if (info.Rank is int rank) row.SetRank(rank); else row.ClearRank();
@@ -50,11 +50,11 @@ public static class VerticalEndpoints
         }));
 
         app.MapPut("api/heats/{h:guid}/vertical/bar", (Guid h, BarBody body, State state) =>
-            Write(state, h, "Bar", heat => SetBar(state, heat, body.HeightCentimetres)));
+            state.Write(h, "Bar", heat => SetBar(state, heat, body.HeightCentimetres)));
 
         // Along the schedule when there is one (up to the first height above, or one step when none
         // is above; down to the highest below), else by the step; from the height the screen showed.
-        app.MapPost("api/heats/{h:guid}/vertical/bar/move", (Guid h, MoveBody body, State state) => Write(state, h, "Bar", heat =>
+        app.MapPost("api/heats/{h:guid}/vertical/bar/move", (Guid h, MoveBody body, State state) => state.Write(h, "Bar", heat =>
         {
             var from = body.FromCentimetres ?? heat.BarHeightCentimetres ?? 0;
             var heights = heat.BarHeights();
@@ -65,20 +65,20 @@ public static class VerticalEndpoints
             SetBar(state, heat, bar);
         }));
 
-        app.MapPut("api/heats/{h:guid}/vertical/heights", (Guid h, HeightsBody body, State state) => Write(state, h, "Bar", heat =>
+        app.MapPut("api/heats/{h:guid}/vertical/heights", (Guid h, HeightsBody body, State state) => state.Write(h, "Bar", heat =>
         {
             if (BarRaise.CheckSchedule(body.Heights, MinimumStep(state, heat)) is { } why) throw new DomainException(why);
             heat.SetBarSchedule(body.Heights);
         }));
 
         // The client sends the starting heights under the key "reactionTimes".
-        app.MapPut("api/heats/{h:guid}/vertical/initial-heights", (Guid h, InitialHeightsBody body, State state) => Write(state, h, "InitialHeights", heat =>
+        app.MapPut("api/heats/{h:guid}/vertical/initial-heights", (Guid h, InitialHeightsBody body, State state) => state.Write(h, "InitialHeights", heat =>
         {
-            foreach (var x in body.ReactionTimes) RowOf(state, heat, x.HeatAthleteId).SetInitialHeight(x.HeightCentimetres);
+            foreach (var x in body.ReactionTimes) state.RowOf(heat, x.HeatAthleteId).SetInitialHeight(x.HeightCentimetres);
         }));
 
         // Only for athletes tied for first once nobody is left jumping; the bar goes to the start height.
-        app.MapPost("api/heats/{h:guid}/vertical/jump-off", (Guid h, JumpOffBody body, State state) => Write(state, h, "JumpOff", heat =>
+        app.MapPost("api/heats/{h:guid}/vertical/jump-off", (Guid h, JumpOffBody body, State state) => state.Write(h, "JumpOff", heat =>
         {
             InProgress(heat);
             var standing = Standing(state, heat);
@@ -89,7 +89,7 @@ public static class VerticalEndpoints
         }));
 
         // An athlete due in the round jumps at the round's bar; the planner moves the bar on.
-        app.MapPost("api/heats/{h:guid}/vertical/jump-off/attempts", (Guid h, JumpOffAttemptBody body, State state) => Write(state, h, "JumpOff", heat =>
+        app.MapPost("api/heats/{h:guid}/vertical/jump-off/attempts", (Guid h, JumpOffAttemptBody body, State state) => state.Write(h, "JumpOff", heat =>
         {
             InProgress(heat);
             var jumpOff = state.JumpOffs.GetValueOrDefault(h) ?? throw new DomainException("No jump-off has been started.");
@@ -102,25 +102,10 @@ public static class VerticalEndpoints
         }));
     }
 
-    private static IResult Write(State state, Guid h, string type, Action<Heat> write)
-    {
-        lock (state.Gate)
-        {
-            var heat = state.Heats[h];
-            write(heat);
-            state.Changed(type, heat);
-        }
-
-        return Results.NoContent();
-    }
-
     private static void InProgress(Heat heat)
     {
         if (heat.Status != HeatStatus.InProgress) throw new DomainException("The flight is not in progress.");
     }
-
-    private static HeatAthlete RowOf(State state, Heat heat, Guid heatAthleteId) =>
-        state.HeatAthletes[heatAthleteId] is { } row && row.HeatId == heat.Id ? row : throw new KeyNotFoundException("The athlete is not in this flight.");
 
     private static List<VerticalAttempt> AttemptsOf(State state, Guid heatAthleteId) =>
         state.VerticalAttempts.Where(x => x.HeatAthleteId == heatAthleteId).ToList();
