@@ -102,9 +102,8 @@ public static class CisEndpoints
         }
         else if (discipline is not (DisciplineType.Track or DisciplineType.Relay))
         {
-            var rules = (round.AttemptRules.IsSet ? round.AttemptRules : ev.AttemptRules).ToFieldRules();
-            var plan = new FieldRoundPlanner().Plan(rows.Select(r => new FieldAthleteState(r.Id, r.StartingPosition, r.ParticipationStatus,
-                FieldOf(state, r).Select(a => new FieldAttemptRecord(a.AttemptNumber, a.Outcome, a.DistanceCentimetres)).ToList(), r.UnderProtest)).ToList(), rules);
+            var flight = state.FieldFlightOf(heat);
+            var (rules, plan) = (flight.Rules, flight.Plan);
             now = Athlete(plan.NextUp);
             next = Athlete(plan.Pending.Skip(1).Cast<Guid?>().FirstOrDefault());
             last = Athlete(state.FieldAttempts.LastOrDefault(a => rows.Any(r => r.Id == a.HeatAthleteId))?.HeatAthleteId);

@@ -11,13 +11,14 @@ public sealed record FieldFlight(IReadOnlyList<HeatAthlete> Rows, ILookup<Guid, 
 
 public sealed partial class State
 {
-    /// <summary>The flight's ranking (<see cref="FieldRankingService"/>) and plan (<see cref="FieldRoundPlanner"/>, under the event's rules).</summary>
+    /// <summary>The flight's ranking (<see cref="FieldRankingService"/>) and plan (<see cref="FieldRoundPlanner"/>, under the round's rules, else the event's).</summary>
     public FieldFlight FieldFlightOf(Heat heat)
     {
         var rows = HeatAthletes.Values.Where(x => x.HeatId == heat.Id).OrderBy(x => x.StartingPosition).ToList();
         var ids = rows.Select(x => x.Id).ToHashSet();
         var attempts = FieldAttempts.Where(a => ids.Contains(a.HeatAthleteId)).OrderBy(a => a.AttemptNumber).ToLookup(a => a.HeatAthleteId);
-        var rules = EventOf(heat).AttemptRules.ToFieldRules();
+        var round = Rounds[heat.RoundId];
+        var rules = (round.AttemptRules.IsSet ? round.AttemptRules : EventOf(heat).AttemptRules).ToFieldRules();
         var plan = new FieldRoundPlanner().Plan(rows.Select(r => new FieldAthleteState(r.Id, r.StartingPosition, r.ParticipationStatus,
             attempts[r.Id].Select(a => new FieldAttemptRecord(a.AttemptNumber, a.Outcome, a.DistanceCentimetres)).ToList(), r.UnderProtest)).ToList(), rules);
         var ranking = new FieldRankingService().Rank(rows.Select(r => new FieldRankingInput(r.Id,
