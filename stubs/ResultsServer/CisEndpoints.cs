@@ -84,21 +84,16 @@ public static class CisEndpoints
         List<CisAthleteInfo>? later = null;
         if (discipline == DisciplineType.VerticalJump)
         {
-            var eliminated = rows.Where(r => r.ParticipationStatus != ParticipationStatus.Active
-                || new VerticalRankingService().IsEliminated(Records(state, r))).Select(r => r.Id).ToHashSet();
+            var (stillIn, up) = state.VerticalTurnOf(heat);
             var height = heat.BarHeightCentimetres;
-            // Still to jump at the bar: in, started, not over it nor passed; fewest attempts there first, then the order.
-            var up = rows.Where(r => height is { } b && !eliminated.Contains(r.Id) && (r.InitialHeightCentimetres ?? 0) <= b
-                    && !VerticalOf(state, r).Any(a => a.HeightCentimetres == b && a.Outcome != VerticalAttemptOutcome.Failed))
-                .OrderBy(r => VerticalOf(state, r).Count(a => a.HeightCentimetres == height)).ThenBy(r => r.StartingPosition).ToList();
             now = Athlete(up.FirstOrDefault()?.Id);
             next = Athlete(up.Skip(1).FirstOrDefault()?.Id);
             last = Athlete(state.VerticalAttempts.LastOrDefault(a => rows.Any(r => r.Id == a.HeatAthleteId))?.HeatAthleteId);
             bar = height is { } h ? Measure.Format(h) : null;
-            later = rows.Where(r => height is { } b && !eliminated.Contains(r.Id) && r.InitialHeightCentimetres > b).OrderBy(r => r.StartingPosition)
+            later = stillIn.Where(r => height is { } b && r.InitialHeightCentimetres > b)
                 .Select(r => AthleteOf(state, discipline, r, ranks[r.Id]) with { Result = Measure.Format(r.InitialHeightCentimetres!.Value), Rank = string.Empty })
                 .ToList();
-            mark = height is null || up.Count > 0 ? CisMark.None : rows.Any(r => !eliminated.Contains(r.Id)) ? CisMark.BarUp : CisMark.EndOfFlight;
+            mark = height is null || up.Count > 0 ? CisMark.None : stillIn.Count > 0 ? CisMark.BarUp : CisMark.EndOfFlight;
         }
         else if (discipline is not (DisciplineType.Track or DisciplineType.Relay))
         {

@@ -2,6 +2,7 @@
 using EvnoVik.Domain.Events;
 using EvnoVik.Domain.Results;
 using EvnoVik.Domain.Results.Field;
+using EvnoVik.Domain.Results.Vertical;
 
 namespace EvnoVik.Stubs;
 
@@ -29,12 +30,22 @@ public sealed partial class State
 
     /// <summary>
     /// Who is up for the attempt clock, and the seconds the rule gives them (<see cref="AttemptTime"/>);
-    /// nobody outside a jump or a throw flight.
+    /// nobody outside a jump, throw or vertical flight.
     /// </summary>
     public (HeatAthlete? Up, int? Seconds) ClockTurnOf(Heat heat)
     {
         var ev = EventOf(heat);
-        var discipline = Definitions[ev.EventDefinitionId].DisciplineType;
+        var definition = Definitions[ev.EventDefinitionId];
+        var discipline = definition.DisciplineType;
+        if (discipline == DisciplineType.VerticalJump)
+        {
+            // The vertical rule counts the athletes still in; the one up's own attempts tell the rest.
+            var (stillIn, turn) = VerticalTurnOf(heat);
+            if (turn.FirstOrDefault() is not { } next) return (null, null);
+            var lastJump = VerticalAttempts.Where(a => HeatAthletes[a.HeatAthleteId].HeatId == heat.Id && a.RecordedAt is not null).MaxBy(a => a.RecordedAt);
+            return (next, AttemptTime.Seconds(discipline, BarRaise.IsPoleVault(definition.Code, ev.Name), ev.ParentEventId is not null,
+                stillIn.Count, lastJump?.HeatAthleteId == next.Id, !VerticalAttempts.Any(a => a.HeatAthleteId == next.Id)));
+        }
         if (discipline is not (DisciplineType.HorizontalJump or DisciplineType.Throw)) return (null, null);
         var flight = FieldFlightOf(heat);
         if (flight.Plan.NextUp is not { } up) return (null, null);

@@ -81,10 +81,13 @@ public class VerticalFlightTests(ServerFixture server)
         var (first, second, third) = (vm.Rows.Single(r => r.Bib == "104"), vm.Rows.Single(r => r.Bib == "105"), vm.Rows.Single(r => r.Bib == "106"));
         await SetBarAsync(vm, "4.00");
         Assert.Same(first, vm.Selected);
+        Assert.Equal("Start the clock 1:00", vm.Clock.StartText);
 
         // 104 clears, 105 fails, 106 passes, then 105 is the only one due until three failures put him out.
         await EnterAsync(vm, "ox-");
         Assert.Same(second, vm.Selected);
+        // The pole vault's attempt time with three still in: two minutes.
+        Assert.Equal("Start the clock 2:00", vm.Clock.StartText);
         await EnterAsync(vm, "xx");
         Assert.Null(vm.Selected);
         Assert.Equal(("4.00", "1", "4.00 O"), (first.BestText, first.RankText, first.HistoryText));
