@@ -7,9 +7,13 @@ namespace EvnoVik.Tests.Core.Offline;
 
 /// <summary>The offline desk: OfflineAwareApi around EvnoVikApiClient, with OfflineQueue on a FileOperationStore.</summary>
 [Collection(ServerCollection.Name)]
-public class OfflineQueueTests(ServerFixture server)
+public class OfflineQueueTests(ServerFixture server) : IDisposable
 {
-    private static string QueueFile() => Path.Combine(Path.GetTempPath(), $"evnovik-queue-{Guid.NewGuid():N}.json");
+    private readonly string folder = Directory.CreateTempSubdirectory("evnovik-queue").FullName;
+
+    private string QueueFile() => Path.Combine(folder, $"queue-{Guid.NewGuid():N}.json");
+
+    public void Dispose() => Directory.Delete(folder, recursive: true);
 
     /// <summary>A loopback port nobody listens on.</summary>
     private static EvnoVikApiClient Unreachable()
