@@ -296,7 +296,7 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
             throw new InvalidOperationException(Loc.F("Enter the bar height first, for example {0}.", MarkExample));
         }
 
-        await SetBarOnServerAsync();
+        await Run(SetBarOnServerAsync);
     }
 
     /// <summary>

@@ -27,7 +27,6 @@ public class VerticalFlightTests(ServerFixture server)
     {
         vm.BarHeightText = bar;
         await vm.SetBarCommand.ExecuteAsync();
-        await vm.LoadAsync();
     }
 
     private static async Task EnterAsync(VerticalHeatViewModel vm, string marks)
