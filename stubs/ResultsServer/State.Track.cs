@@ -18,7 +18,7 @@ public sealed partial class State
 
     /// <summary>A row of the heat; a row of another heat is unknown here.</summary>
     public HeatAthlete RowOf(Heat heat, Guid heatAthleteId) =>
-        HeatAthletes[heatAthleteId] is { } row && row.HeatId == heat.Id ? row : throw new KeyNotFoundException("The athlete is not in this heat.");
+        HeatAthletes.TryGetValue(heatAthleteId, out var row) && row.HeatId == heat.Id ? row : throw new KeyNotFoundException("The athlete is not in this heat.");
 
     /// <summary>One write to a heat under the gate, told to the hub after it.</summary>
     public IResult Write(Guid heatId, string type, Action<Heat> write)

@@ -103,6 +103,10 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
         return state;
     }
 
+    /// <summary>A seeded heat athlete's id, worked out from its heat's id and its place in the heat.</summary>
+    private static Guid SeedRowId(Guid heatId, int position) =>
+        new(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes($"{heatId}/{position}")));
+
     private void Add(SeedCompetition c)
     {
         var now = DateTimeOffset.UtcNow;
@@ -155,7 +159,8 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
                     var position = 0;
                     foreach (var a in h.Athletes)
                     {
-                        var row = new HeatAthlete(Guid.NewGuid(), heat.Id, entries[a.Bib].Id, ++position, a.Lane);
+                        // The same id on every start (from the heat and the place in it), so saves queued before a restart still land.
+                        var row = new HeatAthlete(SeedRowId(heat.Id, ++position), heat.Id, entries[a.Bib].Id, position, a.Lane);
                         HeatAthletes.Add(row.Id, row);
                         if (a.Start is { } start) row.SetInitialHeight(start);
                         if (a.Result is { } result) AddSeedResult(e.Discipline, row, result);
