@@ -103,7 +103,10 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
         return state;
     }
 
-    /// <summary>A seeded heat athlete's id, worked out from its heat's id and its place in the heat.</summary>
+    /// <summary>
+    /// A seeded heat athlete's id, worked out from its heat's id and its place in the heat: the same
+    /// on every start, so saves queued before a restart still land.
+    /// </summary>
     private static Guid SeedRowId(Guid heatId, int position) =>
         new(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes($"{heatId}/{position}")));
 
@@ -159,7 +162,6 @@ public sealed partial class State(IHubContext<CompetitionHub> hub)
                     var position = 0;
                     foreach (var a in h.Athletes)
                     {
-                        // The same id on every start (from the heat and the place in it), so saves queued before a restart still land.
                         var row = new HeatAthlete(SeedRowId(heat.Id, ++position), heat.Id, entries[a.Bib].Id, position, a.Lane);
                         HeatAthletes.Add(row.Id, row);
                         if (a.Start is { } start) row.SetInitialHeight(start);
