@@ -71,10 +71,9 @@ public static class VerticalEndpoints
             heat.SetBarSchedule(body.Heights);
         }));
 
-        // The client sends the starting heights under the key "reactionTimes".
         app.MapPut("api/heats/{h:guid}/vertical/initial-heights", (Guid h, InitialHeightsBody body, State state) => state.Write(h, "InitialHeights", heat =>
         {
-            foreach (var x in body.ReactionTimes) state.RowOf(heat, x.HeatAthleteId).SetInitialHeight(x.HeightCentimetres);
+            foreach (var x in body.InitialHeights) state.RowOf(heat, x.HeatAthleteId).SetInitialHeight(x.HeightCentimetres);
         }));
 
         // Only for athletes tied for first once nobody is left jumping; the bar goes to the start height.
@@ -183,7 +182,7 @@ public static class VerticalEndpoints
     private sealed record BarBody(int? HeightCentimetres);
     private sealed record MoveBody(int Direction, int StepCentimetres, int? FromCentimetres);
     private sealed record HeightsBody(List<int> Heights);
-    private sealed record InitialHeightsBody(List<InitialHeight> ReactionTimes);
+    private sealed record InitialHeightsBody(List<InitialHeight> InitialHeights);
     private sealed record InitialHeight(Guid HeatAthleteId, int? HeightCentimetres);
     private sealed record JumpOffBody(int StartHeightCentimetres, int StepCentimetres);
     private sealed record JumpOffAttemptBody(Guid HeatAthleteId, Api.VerticalAttemptOutcome Outcome);

@@ -38,6 +38,25 @@ public sealed class ServerFixture : IAsyncLifetime
     public async Task<EvnoVikApiClient> SignedInAsync(string user = "secretary") => new(await SignedInHttpAsync(user));
 }
 
+/// <summary>
+/// Holds back the reply to each request whose path contains <see cref="Hold"/> (looked at when the
+/// request goes out) until <see cref="Release"/> is set, so a test can have an older reply land last.
+/// </summary>
+public sealed class HoldingHandler() : DelegatingHandler(new HttpClientHandler())
+{
+    public string? Hold { get; set; }
+
+    public TaskCompletionSource Release { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
+    {
+        var held = Hold is { } part && request.RequestUri!.AbsolutePath.Contains(part, StringComparison.Ordinal);
+        var response = await base.SendAsync(request, ct);
+        if (held) await Release.Task;
+        return response;
+    }
+}
+
 [CollectionDefinition(Name)]
 public sealed class ServerCollection : ICollectionFixture<ServerFixture>
 {

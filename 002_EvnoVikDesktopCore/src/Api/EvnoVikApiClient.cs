@@ -342,7 +342,7 @@ public sealed class EvnoVikApiClient : IEvnoVikApi
 
     public Task SetInitialHeightAsync(Guid heatId, Guid heatAthleteId, int? heightCentimetres, CancellationToken ct = default) =>
         SendAsync(HttpMethod.Put, $"api/heats/{heatId}/vertical/initial-heights",
-            new { reactionTimes = new[] { new { heatAthleteId, heightCentimetres } } }, null, ct);
+            new { initialHeights = new[] { new { heatAthleteId, heightCentimetres } } }, null, ct);
 
     public Task SetWindMeasuredAsync(Guid competitionEventId, bool? measured, CancellationToken ct = default) =>
         SendAsync(HttpMethod.Put, $"api/competition-events/{competitionEventId}/wind", new { measured }, null, ct);

@@ -203,8 +203,9 @@ public sealed class CallRoomViewModel : ObservableObject
     /// <summary>Reads this competition's heats, and the current call room; skipped while a refresh is running.</summary>
     public async Task RefreshAsync()
     {
-        // A call made while one is running returns at once; it does not queue.
-        if (_source == null || _competition is null || _refreshing) return;
+        // A call made while one is running returns at once; it does not queue. A refresh whose
+        // competition was changed meanwhile is done again for the new one.
+        if (_source == null || _competition is not { } competition || _refreshing) return;
         _refreshing = true;
         try
         {
@@ -219,12 +220,15 @@ public sealed class CallRoomViewModel : ObservableObject
             Status = Loc.F("Updated {0:HH:mm:ss}.", DateTime.Now);
         }
         finally { _refreshing = false; }
+        if (!Equals(competition, _competition)) await RefreshAsync();
     }
 
     private async Task LoadHeatsAsync()
     {
         if (_source is not { } source || _competition is not { } competition) return;
         var heats = await source.HeatsAsync(competition.Id);
+        // The heats of a competition left while they were on their way are not shown.
+        if (!Equals(competition, _competition)) return;
         // The language is part of the key, so a language switch rebuilds the rows even when the
         // data is unchanged.
         var key = JsonSerializer.Serialize(heats) + Loc.Instance.Language;

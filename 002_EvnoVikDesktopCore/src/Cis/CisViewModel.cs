@@ -204,15 +204,18 @@ public sealed class CisViewModel : ObservableObject
 
     public async Task RefreshAsync()
     {
-        // A refresh asked for while one is running is dropped, not queued.
-        if (_source is null || _competition is null || _refreshing) return;
+        // A refresh asked for while one is running is dropped, not queued; one whose competition
+        // was changed meanwhile is done again for the new one.
+        if (_source is null || _competition is not { } competition || _refreshing) return;
         _refreshing = true;
-        try { await RefreshNowAsync(_competition); } finally { _refreshing = false; }
+        try { await RefreshNowAsync(competition); } finally { _refreshing = false; }
+        if (!Equals(competition, _competition)) await RefreshAsync();
     }
 
     private async Task RefreshNowAsync(CompetitionInfo competition)
     {
         var cis = await _source!.CisAsync(competition.Id);
+        if (!Equals(competition, _competition)) return;
         // _running is replaced before the fingerprint check, so the live board command sees the
         // newest heats even when nothing else changed.
         _running = cis.Running;
@@ -254,18 +257,20 @@ public sealed class CisViewModel : ObservableObject
     private async Task LoadRoundAsync()
     {
         // No source or no chosen round empties the round panes and forgets the round fingerprint.
-        if (_source is null || _chosen is null) { _lastRound = null; Summary.Clear(); Heats.Clear(); RoundTitle = string.Empty; return; }
-        var combined = await _source.RoundAsync(_chosen.Row.CompetitionEventId, _chosen.Row.RoundNumber);
+        if (_source is null || _chosen is not { } chosen) { _lastRound = null; Summary.Clear(); Heats.Clear(); RoundTitle = string.Empty; return; }
+        var combined = await _source.RoundAsync(chosen.Row.CompetitionEventId, chosen.Row.RoundNumber);
+        // A reply for a round left while it was on its way is dropped; the newer choice loads its own.
+        if (!Equals(chosen, _chosen)) return;
         // The event, round and language are part of the key, so switching round or language
         // rebuilds even when the payload text is identical.
-        var fingerprint = $"{_chosen.Row.CompetitionEventId}/{_chosen.Row.RoundNumber}/{Loc.Instance.Language}/" + JsonSerializer.Serialize(combined);
+        var fingerprint = $"{chosen.Row.CompetitionEventId}/{chosen.Row.RoundNumber}/{Loc.Instance.Language}/" + JsonSerializer.Serialize(combined);
         if (fingerprint == _lastRound) return;
         _lastRound = fingerprint;
         Summary.Clear();
         Heats.Clear();
         var round = combined.Round;
         var track = round.Discipline is DisciplineType.Track or DisciplineType.Relay;
-        RoundTitle = _chosen.Title;
+        RoundTitle = chosen.Title;
         // The summary is shown only when the round has more than one heat or flight.
         ShowSummary = round.Heats.Count > 1;
         SummaryTitle = Loc.T(track ? "Summary of all heats" : "Summary of all flights");

@@ -19,7 +19,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
         int? finishOrder, decimal? wind, Guid? operationId = null, CancellationToken ct = default,
         string? source = null) =>
         Queueable(
-            Make(OperationKind.TrackResult, heatId, heatAthleteId,
+            Make(OperationKind.TrackResult, operationId, heatId, heatAthleteId,
                 queue.Describe($"Time {TrackTime.Format(displayTimeMilliseconds)}", heatAthleteId),
                 x => x with { Milliseconds = displayTimeMilliseconds, FinishOrder = finishOrder,
                     Wind = wind, Source = source }),
@@ -44,7 +44,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
     public Task SetParticipationStatusAsync(Guid heatId, Guid heatAthleteId, ParticipationStatus status,
         string? reason = null, Guid? operationId = null, CancellationToken ct = default) =>
         Queueable(
-            Make(OperationKind.TrackStatus, heatId, heatAthleteId,
+            Make(OperationKind.TrackStatus, operationId, heatId, heatAthleteId,
                 queue.Describe(StatusLabel(status, reason), heatAthleteId),
                 x => x with { Status = status, Reason = reason }),
             id => inner.SetParticipationStatusAsync(heatId, heatAthleteId, status, reason, id, ct));
@@ -57,7 +57,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
         FieldAttemptOutcome outcome, int? distanceCentimetres, decimal? wind, Guid? operationId = null,
         CancellationToken ct = default) =>
         Queueable(
-            Make(OperationKind.FieldAttempt, heatId, heatAthleteId,
+            Make(OperationKind.FieldAttempt, operationId, heatId, heatAthleteId,
                 queue.Describe($"Attempt {attemptNumber}: {(outcome == FieldAttemptOutcome.Valid ? Measure.Format(distanceCentimetres ?? 0) : outcome.ToString())}", heatAthleteId),
                 x => x with { AttemptNumber = attemptNumber, FieldOutcome = outcome,
                     DistanceCentimetres = distanceCentimetres, Wind = wind }),
@@ -67,7 +67,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
     public Task SetFieldParticipationStatusAsync(Guid heatId, Guid heatAthleteId, ParticipationStatus status,
         string? reason = null, Guid? operationId = null, CancellationToken ct = default) =>
         Queueable(
-            Make(OperationKind.FieldStatus, heatId, heatAthleteId,
+            Make(OperationKind.FieldStatus, operationId, heatId, heatAthleteId,
                 queue.Describe(StatusLabel(status, reason), heatAthleteId),
                 x => x with { Status = status, Reason = reason }),
             id => inner.SetFieldParticipationStatusAsync(heatId, heatAthleteId, status, reason, id, ct));
@@ -75,7 +75,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
     public Task SubmitVerticalAttemptAsync(Guid heatId, Guid heatAthleteId, int heightCentimetres,
         VerticalAttemptOutcome outcome, Guid? operationId = null, CancellationToken ct = default) =>
         Queueable(
-            Make(OperationKind.VerticalAttempt, heatId, heatAthleteId,
+            Make(OperationKind.VerticalAttempt, operationId, heatId, heatAthleteId,
                 queue.Describe($"{Measure.Format(heightCentimetres)} {outcome}", heatAthleteId),
                 x => x with { HeightCentimetres = heightCentimetres, VerticalOutcome = outcome }),
             id => inner.SubmitVerticalAttemptAsync(heatId, heatAthleteId, heightCentimetres, outcome, id, ct));
@@ -84,7 +84,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
         ParticipationStatus status, string? reason = null, Guid? operationId = null,
         CancellationToken ct = default) =>
         Queueable(
-            Make(OperationKind.VerticalStatus, heatId, heatAthleteId,
+            Make(OperationKind.VerticalStatus, operationId, heatId, heatAthleteId,
                 queue.Describe(StatusLabel(status, reason), heatAthleteId),
                 x => x with { Status = status, Reason = reason }),
             id => inner.SetVerticalParticipationStatusAsync(heatId, heatAthleteId, status, reason, id, ct));
@@ -95,7 +95,7 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
     public Task SubmitJumpOffAttemptAsync(Guid heatId, Guid heatAthleteId,
         VerticalAttemptOutcome outcome, Guid? operationId = null, CancellationToken ct = default) =>
         Queueable(
-            Make(OperationKind.JumpOffAttempt, heatId, heatAthleteId,
+            Make(OperationKind.JumpOffAttempt, operationId, heatId, heatAthleteId,
                 queue.Describe($"Jump-off {outcome}", heatAthleteId),
                 x => x with { VerticalOutcome = outcome }),
             id => inner.SubmitJumpOffAttemptAsync(heatId, heatAthleteId, outcome, id, ct));
@@ -326,14 +326,15 @@ public sealed class OfflineAwareApi(IEvnoVikApi inner, OfflineQueue queue,
     }
 
     /// <summary>
-    /// Each call gets a fresh Id and a CreatedAt from the injected clock, and UserName may be null.
-    /// fill adds the kind-specific fields through a with expression, so it returns a new copy.
+    /// Each call gets the caller's operation id, or else a fresh one, and a CreatedAt from the
+    /// injected clock, and UserName may be null. fill adds the kind-specific fields through a with
+    /// expression, so it returns a new copy.
     /// </summary>
-    private QueuedOperation Make(OperationKind kind, Guid heatId, Guid heatAthleteId,
+    private QueuedOperation Make(OperationKind kind, Guid? operationId, Guid heatId, Guid heatAthleteId,
         string description, Func<QueuedOperation, QueuedOperation> fill) =>
         fill(new QueuedOperation
         {
-            Id = Guid.NewGuid(),
+            Id = operationId ?? Guid.NewGuid(),
             CreatedAt = clock.GetUtcNow(),
             UserName = currentUserName(),
             Kind = kind,

@@ -208,9 +208,9 @@ public static class OfflineHeatView
             };
         }
 
-        // Timed athletes take places in time order, equal times sharing a place; anybody without a
-        // time gets no place.
-        List<TrackHeatAthleteInfo> timed = athletes.Where(a => a.DisplayTimeMilliseconds != null).OrderBy(a => a.DisplayTimeMilliseconds).ToList();
+        // Timed athletes still competing take places in time order, equal times sharing a place;
+        // anybody without a time, or out of the race, gets no place.
+        List<TrackHeatAthleteInfo> timed = athletes.Where(a => a.DisplayTimeMilliseconds != null && a.ParticipationStatus == ParticipationStatus.Active).OrderBy(a => a.DisplayTimeMilliseconds).ToList();
         // The place is one plus the index of the first athlete with an equal time. For example,
         // 10000, 10000 and 10100 ms give places 1, 1 and 3.
         athletes = athletes.Select(a => a with { Rank = timed.Contains(a) ? timed.FindIndex(x => x.DisplayTimeMilliseconds == a.DisplayTimeMilliseconds) + 1 : null })

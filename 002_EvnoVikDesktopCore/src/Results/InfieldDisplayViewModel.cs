@@ -325,10 +325,10 @@ public sealed class InfieldDisplayViewModel : ObservableObject, IDisposable
                 // The result layout is chosen only when _lastResult has a value.
                 var (rbib, rname, rclub, rmark, rplace) = _lastResult!.Value;
                 (Bib, Name, Club, Place, Best, Attempt) = (rbib, rname, rclub, rplace, string.Empty, string.Empty);
-                // "X" is a field-event foul; the vertical form ends in " X". A pass, "-", gets no
-                // state at all.
+                // "X" is a field-event foul; the vertical form ends in " X". A pass, "-" (vertical:
+                // ending in " -"), gets no state at all.
                 var foul = rmark == "X" || rmark.EndsWith(" X", StringComparison.Ordinal);
-                (Big, BigState) = (rmark, rmark == "-" ? string.Empty : foul ? "foul" : "valid");
+                (Big, BigState) = (rmark, rmark == "-" || rmark.EndsWith(" -", StringComparison.Ordinal) ? string.Empty : foul ? "foul" : "valid");
                 break;
 
             case "standings":

@@ -31,6 +31,12 @@ public sealed class TeleTimingListener : IDisposable
     /// </summary>
     private readonly object _gate = new();
 
+    /// <summary>The ends of a block of the tablo's output.</summary>
+    private static readonly char[] Ends = ['\r', '\n', '\x02', '\x03', '\x04', '\x17'];
+
+    /// <summary>Output after the last end mark, kept until the rest of its block arrives.</summary>
+    private string _tail = string.Empty;
+
     private SerialPort? _serial;
     private UdpClient? _udp;
     private TcpListener? _tcp;
@@ -79,7 +85,7 @@ public sealed class TeleTimingListener : IDisposable
         }
 
         // A run is over when the time stays still, so look for that regularly.
-        _timer = new Timer(_ => Emit(_running.Check(DateTimeOffset.UtcNow)), null, 500, 500);
+        _timer = new Timer(_ => { lock (_gate) Emit(_running.Check(DateTimeOffset.UtcNow)); }, null, 500, 500);
     }
 
     private static int Port(string where)
@@ -103,11 +109,14 @@ public sealed class TeleTimingListener : IDisposable
                 return;
             }
 
-            // The tablo ends every block of output with a carriage return or an end of text.
-            foreach (string block in text.Split(['\r', '\n', '\x02', '\x03', '\x04', '\x17'], StringSplitOptions.RemoveEmptyEntries))
+            // The tablo ends every block of output with a carriage return or an end of text; what
+            // follows the last end is a block cut across two reads, and waits for its rest.
+            text = _tail + text;
+            int end = text.LastIndexOfAny(Ends) + 1;
+            _tail = text[end..];
+            foreach (string block in text[..end].Split(Ends, StringSplitOptions.RemoveEmptyEntries))
             {
-                // Each piece is read alone with the same time stamp; nothing carries over, so a
-                // time cut across two chunks is read as two pieces.
+                // Each block is read alone with the same time stamp.
                 Emit(_running.Feed(block, DateTimeOffset.UtcNow));
             }
         }
@@ -117,7 +126,7 @@ public sealed class TeleTimingListener : IDisposable
     {
         foreach (TimingSignal signal in signals)
         {
-            // Handlers run on the reading thread while _gate is held, or on the timer thread.
+            // Handlers run while _gate is held, on the reading thread or the timer thread.
             Signal?.Invoke(signal);
         }
     }

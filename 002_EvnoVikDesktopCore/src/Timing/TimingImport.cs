@@ -50,9 +50,9 @@ public static class TimingImport
         var warnings = new List<string>();
         var changes = new Dictionary<Guid, TimingChange>();
 
-        // Only the first word of the unit is compared with "M/S", ignoring case. An empty unit
-        // gives no warning.
-        if (file.WindUnit.Length > 0 && !file.WindUnit.Split(' ', StringSplitOptions.RemoveEmptyEntries)[0].Equals("M/S", StringComparison.OrdinalIgnoreCase))
+        // Only the first word of the unit is compared with "M/S", ignoring case. An empty or blank
+        // unit gives no warning.
+        if (file.WindUnit?.Split(' ', StringSplitOptions.RemoveEmptyEntries).FirstOrDefault() is { } unit && !unit.Equals("M/S", StringComparison.OrdinalIgnoreCase))
         {
             warnings.Add(Loc.F("The wind is in {0}; set FinishLynx to m/s.", file.WindUnit));
         }

@@ -8,12 +8,12 @@ namespace EvnoVik.Tests.Cis;
 [Collection(ServerCollection.Name)]
 public class CisPageTests(ServerFixture server)
 {
-    internal static CisViewModel NewPage() =>
-        new(url => new CisClient(new HttpClient { BaseAddress = ServerAddress.Parse(url) }), id => new FileFavouriteStore(id));
+    internal static CisViewModel NewPage(HttpMessageHandler? handler = null) =>
+        new(url => new CisClient(new HttpClient(handler ?? new HttpClientHandler()) { BaseAddress = ServerAddress.Parse(url) }), id => new FileFavouriteStore(id));
 
-    internal static async Task<CisViewModel> OpenAsync(ServerFixture server)
+    internal static async Task<CisViewModel> OpenAsync(ServerFixture server, HttpMessageHandler? handler = null)
     {
-        var vm = NewPage();
+        var vm = NewPage(handler);
         vm.ServerUrl = server.Address.ToString();
         await vm.ConnectCommand.ExecuteAsync();
         await vm.SelectCompetitionAsync(vm.Competitions.Single(c => c.Id == Seed.CisDay));
@@ -62,6 +62,38 @@ public class CisPageTests(ServerFixture server)
         await vm.RefreshCommand.ExecuteAsync();
 
         Assert.Equal("60 m women - Heats", vm.RoundTitle);
+    }
+
+    [Fact]
+    public async Task A_round_reply_that_lands_after_another_round_is_picked_is_dropped()
+    {
+        var handler = new HoldingHandler();
+        var vm = await OpenAsync(server, handler);
+        handler.Hold = $"competition-events/{vm.Timetable[0].Row.CompetitionEventId}/rounds";
+        var heats = vm.ChooseAsync(vm.Timetable[0]);
+        handler.Hold = null;
+        await vm.ChooseAsync(vm.Timetable[1]);
+
+        handler.Release.SetResult();
+        await heats;
+
+        Assert.Equal(("Shot put women", "Flight 1 - In progress"), (vm.RoundTitle, vm.Heats.Single().Title));
+    }
+
+    [Fact]
+    public async Task A_refresh_that_lands_after_another_competition_is_picked_is_done_again_for_it()
+    {
+        var handler = new HoldingHandler();
+        var vm = await OpenAsync(server, handler);
+        handler.Hold = "/cis";
+        var refresh = vm.RefreshAsync();
+        handler.Hold = null;
+        await vm.SelectCompetitionAsync(vm.Competitions.Single(c => c.Id == Seed.Competition));
+
+        handler.Release.SetResult();
+        await refresh;
+
+        Assert.Contains(vm.Timetable, t => t.Row.CompetitionEventId == Seed.Sprint100);
     }
 
     [Fact]

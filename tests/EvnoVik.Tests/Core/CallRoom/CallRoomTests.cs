@@ -8,8 +8,8 @@ namespace EvnoVik.Tests.Core.CallRoom;
 public class CallRoomTests(ServerFixture server)
 {
     /// <summary>The view model as a call room app makes it.</summary>
-    private static CallRoomViewModel NewViewModel() =>
-        new(url => new CallRoomClient(new HttpClient { BaseAddress = ServerAddress.Parse(url) }));
+    private static CallRoomViewModel NewViewModel(HttpMessageHandler? handler = null) =>
+        new(url => new CallRoomClient(new HttpClient(handler ?? new HttpClientHandler()) { BaseAddress = ServerAddress.Parse(url) }));
 
     /// <summary>Connected as the secretary, with the call room of the heat opened.</summary>
     private async Task<CallRoomViewModel> OpenAsync(Guid heatId)
@@ -139,5 +139,25 @@ public class CallRoomTests(ServerFixture server)
         {
             vm.SetLanguageCommand.Execute("en");
         }
+    }
+
+    [Fact]
+    public async Task A_refresh_that_lands_after_another_competition_is_picked_is_done_again_for_it()
+    {
+        var handler = new HoldingHandler();
+        var vm = NewViewModel(handler);
+        vm.ServerUrl = server.Address.ToString();
+        vm.UserName = "secretary";
+        await vm.ConnectCommand.ExecuteAsync("pw-secretary");
+        handler.Hold = $"competitions/{Seed.Competition}/call-room";
+        var refresh = vm.RefreshAsync();
+        handler.Hold = null;
+        await vm.SelectCompetitionAsync(vm.Competitions.Single(c => c.Id == Seed.CisDay));
+
+        handler.Release.SetResult();
+        await refresh;
+
+        Assert.Equal(Seed.CisDay, vm.Competition?.Id);
+        Assert.DoesNotContain(vm.Heats, h => h.CompetitionEventId == Seed.Hurdles);
     }
 }

@@ -38,7 +38,8 @@ public class OfflineQueueTests(ServerFixture server) : IDisposable
         Guid Runner(string bib) => track.Athletes.Single(a => a.Bib == bib).HeatAthleteId;
 
         var offline = Desk(Unreachable(), new OfflineQueue(new FileOperationStore(file)));
-        await offline.SubmitTrackResultAsync(Seed.OfflineTrackHeat, Runner("101"), 15_610, null, null);
+        var retry = Guid.NewGuid();
+        await offline.SubmitTrackResultAsync(Seed.OfflineTrackHeat, Runner("101"), 15_610, null, null, retry);
         await offline.SubmitTrackResultAsync(Seed.OfflineTrackHeat, Runner("102"), 15_530, null, null);
         await offline.SetParticipationStatusAsync(Seed.OfflineTrackHeat, Runner("103"), ParticipationStatus.Dns, "ill");
         await offline.SubmitFieldAttemptAsync(Seed.OfflineFieldHeat, field.Athletes.Single(a => a.Bib == "101").HeatAthleteId, 1, FieldAttemptOutcome.Valid, 735, 0.5m);
@@ -47,10 +48,13 @@ public class OfflineQueueTests(ServerFixture server) : IDisposable
 
         // A restart reads the queue back; the desk lays it over the heats it last saw, ranked again.
         var restarted = new OfflineQueue(new FileOperationStore(file));
-        Assert.Equal(5, restarted.Pending.Count);
+        Assert.Equal((5, retry), (restarted.Pending.Count, restarted.Pending[0].Id));
         var shownTrack = OfflineHeatView.Track(restarted.Recall<TrackHeatInfo>($"heat-{Seed.OfflineTrackHeat:N}")!, restarted.Pending);
         Assert.Equal(["101 15610 2", "102 15530 1", "103 Dns"], shownTrack.Athletes.Where(a => a.Bib != "104")
             .Select(a => a.ParticipationStatus == ParticipationStatus.Dns ? $"{a.Bib} Dns" : $"{a.Bib} {a.DisplayTimeMilliseconds} {a.Rank}"));
+        // A runner put out after their time takes no place, and pushes nobody down.
+        var outAfterTime = OfflineHeatView.Track(shownTrack, [restarted.Pending[2] with { HeatAthleteId = Runner("102"), Status = ParticipationStatus.Dq }]);
+        Assert.Equal([1, null], outAfterTime.Athletes.Where(a => a.Bib is "101" or "102").Select(a => a.Rank));
         var shownField = OfflineHeatView.Field(restarted.Recall<FieldHeatInfo>($"heat-{Seed.OfflineFieldHeat:N}")!, restarted.Pending)
             .Athletes.Single(a => a.Bib == "101");
         Assert.Equal((735, 1), (shownField.BestDistanceCentimetres!.Value, shownField.Rank!.Value));

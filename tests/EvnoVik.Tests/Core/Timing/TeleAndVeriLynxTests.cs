@@ -41,6 +41,14 @@ public class TeleAndVeriLynxTests(ServerFixture server)
         // The time stands still: the run is over.
         await TrackHeats.Until(() => tele.Status.StartsWith("Finiš"));
         Assert.StartsWith("Finiš " + TrackTime.Format(shown), tele.Status);
+
+        // A time cut across two reads waits for its end mark instead of reading as a smaller time.
+        using var listener = new TeleTimingListener();
+        var signals = new List<TimingSignal>();
+        listener.Signal += signals.Add;
+        foreach (var chunk in new[] { "0.41\r", "12.34\r", "12.3", "5\r" }) listener.Take(chunk, omega: false);
+        Assert.Equal([(TimingSignalKind.Start, 410L), (TimingSignalKind.Running, 12_340L), (TimingSignalKind.Running, 12_350L)],
+            signals.Select(x => (x.Kind, x.ElapsedMs!.Value)));
     }
 
     [Fact]

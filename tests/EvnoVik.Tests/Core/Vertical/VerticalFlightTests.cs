@@ -1,5 +1,6 @@
 using EvnoVik.Desktop.Core.Api;
 using EvnoVik.Desktop.Core.Results;
+using EvnoVik.Desktop.Core.Timing;
 using EvnoVik.Domain.Results.Vertical;
 using VerticalAttemptOutcome = EvnoVik.Desktop.Core.Api.VerticalAttemptOutcome;
 
@@ -83,7 +84,13 @@ public class VerticalFlightTests(ServerFixture server)
         Assert.Equal("Start the clock 1:00", vm.Clock.StartText);
 
         // 104 clears, 105 fails, 106 passes, then 105 is the only one due until three failures put him out.
-        await EnterAsync(vm, "ox-");
+        await EnterAsync(vm, "ox");
+        using var infield = new InfieldDisplayViewModel(() => vm, new TimingSettings());
+        infield.Refresh();
+        await EnterAsync(vm, "-");
+        // On the infield display a pass is shown as it is, not as a valid jump.
+        infield.SetModeCommand.Execute("result");
+        Assert.Equal(("4.00 -", ""), (infield.Big, infield.BigState));
         Assert.Same(second, vm.Selected);
         // The pole vault's attempt time with three still in: two minutes.
         Assert.Equal("Start the clock 2:00", vm.Clock.StartText);
