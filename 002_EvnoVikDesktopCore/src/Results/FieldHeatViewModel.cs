@@ -216,8 +216,9 @@ public sealed class FieldHeatViewModel : HeatViewModelBase
 
         // The row's own error wins over the exception text.
         EntryError = row.Error ?? _lastError;
-        // When the row rejects the entry, the text stays so the judge can correct it.
-        if (row.Error is null)
+        // When the row rejects the entry or the save fails, the text stays so the judge can correct
+        // it or try again.
+        if (EntryError is null)
         {
             EntryText = string.Empty;
             EntryWindText = string.Empty;

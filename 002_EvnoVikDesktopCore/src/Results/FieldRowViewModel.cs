@@ -215,6 +215,7 @@ public sealed class FieldRowViewModel : ObservableObject
         VaCommand.RaiseCanExecuteChanged();
         DqCommand.RaiseCanExecuteChanged();
         ActiveCommand.RaiseCanExecuteChanged();
+        ProtestCommand.RaiseCanExecuteChanged();
     }
 
     private bool CanRecord() => _heat.CanEnterResults && Status == ParticipationStatus.Active;

@@ -189,6 +189,8 @@ public sealed class TrackRowViewModel : ObservableObject, ITimingTarget
         DneCommand.RaiseCanExecuteChanged();
         VaCommand.RaiseCanExecuteChanged();
         ActiveCommand.RaiseCanExecuteChanged();
+        ProtestCommand.RaiseCanExecuteChanged();
+        LaneInfringementCommand.RaiseCanExecuteChanged();
     }
 
     private async Task SubmitAsync()

@@ -296,7 +296,14 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
             throw new InvalidOperationException(Loc.F("Enter the bar height first, for example {0}.", MarkExample));
         }
 
-        await Run(SetBarOnServerAsync);
+        try
+        {
+            await Run(SetBarOnServerAsync);
+        }
+        catch (Exception ex) when (OfflineQueue.IsTransient(ex))
+        {
+            AtTheBarHere(typed.Value);
+        }
     }
 
     /// <summary>

@@ -292,6 +292,8 @@ public sealed class VerticalRowViewModel : ObservableObject
         VaCommand.RaiseCanExecuteChanged();
         DqCommand.RaiseCanExecuteChanged();
         ActiveCommand.RaiseCanExecuteChanged();
+        ProtestCommand.RaiseCanExecuteChanged();
+        SaveInitialHeightCommand.RaiseCanExecuteChanged();
     }
 
     private AsyncCommand AttemptCommand(VerticalAttemptOutcome outcome)

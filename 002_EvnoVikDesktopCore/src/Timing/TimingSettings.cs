@@ -76,7 +76,7 @@ public sealed class TimingSettings
                 }
             }
         }
-        catch (IOException) { }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException) { }
         return settings;
     }
 
@@ -109,7 +109,7 @@ public sealed class TimingSettings
                 $"infieldsides={InfieldSides}",
             ]);
         }
-        catch (IOException) { }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException) { }
     }
 }
 
