@@ -246,8 +246,8 @@ public sealed class Heat : Entity
         }
 
         // The officials can still be changed on a closed heat; only wind and hand timing are
-        // locked there.
-        if (Status == HeatStatus.Closed && (wind != Wind || handTimed != HandTimed))
+        // locked there. The wind is compared as it is stored, rounded.
+        if (Status == HeatStatus.Closed && (WindReading.Round(wind) != Wind || handTimed != HandTimed))
         {
             throw new DomainException("The heat is closed: wind and hand timing cannot be changed.");
         }

@@ -161,14 +161,16 @@ public sealed class HeatAthlete : Entity
 
     public void SetParticipationStatus(ParticipationStatus status, string? reason = null)
     {
-        ParticipationStatus = status;
         // Active always clears the reason; a blank reason becomes null and any other is trimmed.
-        StatusReason = status == ParticipationStatus.Active || string.IsNullOrWhiteSpace(reason) ? null : reason.Trim();
-        // The 200-character limit applies to the trimmed text.
-        if (StatusReason is not null && StatusReason.Length > 200)
+        var trimmed = status == ParticipationStatus.Active || string.IsNullOrWhiteSpace(reason) ? null : reason.Trim();
+        // The 200-character limit applies to the trimmed text; nothing is stored when it is broken.
+        if (trimmed is not null && trimmed.Length > 200)
         {
             throw new DomainException("The reason must be at most 200 characters.");
         }
+
+        ParticipationStatus = status;
+        StatusReason = trimmed;
     }
 
     /// <summary>Mark the athlete as having fitted or missed the qualifying standard.</summary>

@@ -410,6 +410,7 @@ public static class EventNames
     private static readonly (string English, string Estonian)[] EnglishWords =
     [
         ("hurdles relay", "tõkketeatejooks"),
+        ("race walk", "käimine"),
         ("Shot Put", "Kuulitõuge"), ("Shot put", "Kuulitõuge"),
         ("Javelin Throw", "Odavise"), ("Javelin throw", "Odavise"),
         ("Discus throw", "Kettaheide"), ("Discus Throw", "Kettaheide"),

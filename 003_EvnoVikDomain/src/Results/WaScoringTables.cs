@@ -322,7 +322,7 @@ public static partial class WaScoringTables
     /// The height must be the first number after the word and must have one decimal place. "tõkked
     /// 91.4" gives 91.4, but "tõkked 91" gives nothing.
     /// </summary>
-    [GeneratedRegex(@"(?:tõkk|tõke|hurdle|takistus|steeple)\D*?(\d{2,3}\.\d)")]
+    [GeneratedRegex(@"(?:tõkk|tõke|tokk|hurdle|takistus|steeple)\D*?(\d{2,3}\.\d)")]
     private static partial Regex HurdleHeight();
     [GeneratedRegex(@"(\d+(?:\.\d+)?)\s*km")]
     private static partial Regex Kilometres();
