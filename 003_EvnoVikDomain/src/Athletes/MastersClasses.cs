@@ -26,7 +26,7 @@ public static class MastersClasses
     /// <summary>
     /// The letter of <paramref name="sex"/> (M or N)
     /// plus the lower bound of the five-year group the athlete is in on <paramref name="day"/>,
-    /// e.g. <c>N60</c> ā <c>null</c> below <see cref="FirstAge"/>, without a birth date, or when the
+    /// e.g. <c>N60</c> — <c>null</c> below <see cref="FirstAge"/>, without a birth date, or when the
     /// event is not sex specific (there is no such thing as a mixed age class).
     /// </summary>
     public static string? Of(Sex sex, DateOnly? born, DateOnly day)

@@ -9,7 +9,7 @@ namespace EvnoVik.Domain.Athletes;
 /// </summary>
 public sealed class NotTheSamePerson : Entity
 {
-    /// <summary>The lower of the two athletes' ids ā the pair's canonical order.</summary>
+    /// <summary>The lower of the two athletes' ids — the pair's canonical order.</summary>
     public Guid FirstAthleteId { get; private set; }
 
     /// <summary>The higher of the two athletes' ids.</summary>
@@ -33,7 +33,7 @@ public sealed class NotTheSamePerson : Entity
         (FirstAthleteId, SecondAthleteId) = one.CompareTo(other) < 0 ? (one, other) : (other, one);
     }
 
-    /// <summary>The pair in its canonical order ā the order the rows are stored and looked up in.</summary>
+    /// <summary>The pair in its canonical order — the order the rows are stored and looked up in.</summary>
     public static (Guid First, Guid Second) Key(Guid one, Guid other) =>
         one.CompareTo(other) < 0 ? (one, other) : (other, one);
 }

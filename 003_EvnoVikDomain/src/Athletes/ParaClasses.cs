@@ -5,7 +5,7 @@ using EvnoVik.Domain.Common;
 namespace EvnoVik.Domain.Athletes;
 
 /// <summary>
-/// A para athlete's sport class(es) ā <c>T44</c> or <c>F42</c>, or both at once (<c>T35/F35</c>), the
+/// A para athlete's sport class(es) — <c>T44</c> or <c>F42</c>, or both at once (<c>T35/F35</c>), the
 /// way the results are written. A multi-class event draws for a range (<c>T35-T38</c>).
 /// </summary>
 public static partial class ParaClasses
@@ -33,7 +33,7 @@ public static partial class ParaClasses
         return string.Join("/", parts);
     }
 
-    /// <summary>True for a sport class or a range of them ā <c>T44</c> or <c>T12-T20</c>.</summary>
+    /// <summary>True for a sport class or a range of them — <c>T44</c> or <c>T12-T20</c>.</summary>
     public static bool IsSportClass(string? text) => text is not null && Range().IsMatch(text.Trim().ToUpperInvariant());
 
     /// <summary>Whether one of an athlete's classes falls within the event's wanted class or range.</summary>

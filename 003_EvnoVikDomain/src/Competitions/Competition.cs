@@ -43,7 +43,7 @@ public sealed class Competition : Entity
     public void SetShowCountry(bool show) => ShowCountry = show;
 
     /// <summary>
-    /// A test entry of the system (ticket #98). Never a real entry.
+    /// A test entry of the system. Never a real entry.
     /// </summary>
     public bool IsTest { get; private set; }
 
@@ -142,7 +142,7 @@ public sealed class Competition : Entity
 
     public void SetHideBirthDates(bool hide) => HideBirthDates = hide;
     /// <summary>
-    /// Kasutuselt võetud: the competition is out of use (tickets #67, #87).
+    /// Kasutuselt võetud: the competition is out of use.
     /// Archiving this way is not finishing it.
     /// </summary>
     public bool IsArchived { get; private set; }

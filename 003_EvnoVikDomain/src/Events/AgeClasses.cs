@@ -51,7 +51,7 @@ public static partial class AgeClasses
 
         // A start age becomes a five-year span, so 35 gives "35-39 (veteranid)". Anything else
         // comes back unchanged.
-        return MastersClasses.GroupOfChoice(ageClass) is { } of ? $"{of}-{of + 4} (veteranid)" : ageClass;
+        return MastersClasses.GroupOfChoice(ageClass) is { } start ? $"{start}-{start + 4} (veteranid)" : ageClass;
     }
 
     /// <summary>The age class an OpenTrack page names, or null for one that names no age.</summary>
@@ -102,9 +102,9 @@ public static partial class AgeClasses
         }
 
         var code = ageClass.Trim();
-        if (OldLetters.TryGetValue(code, out var letter))
+        if (OldLetters.TryGetValue(code, out var group))
         {
-            return letter;
+            return group;
         }
 
         // Spaces, hyphens and a trailing letter are dropped, so "u-16 N" gives "U16".
@@ -124,10 +124,9 @@ public static partial class AgeClasses
     /// </remarks>
     public static bool Allows(string? ageClass, int? birthYear, int year)
     {
-        var under = UnderAge(ageClass);
         // Age is counted as the difference in years, not from the birthday. For a U16 in 2024, a
         // birth year of 2009 gives 15 and passes, while 2008 gives 16 and fails.
-        return under is not { } u || birthYear is not { } born || year - born < u;
+        return UnderAge(ageClass) is not { } under || birthYear is not { } born || year - born < under;
     }
 
     /// <summary>The group one was of in a competition held in a given year.</summary>

@@ -65,10 +65,10 @@ public static partial class MarkExample
     {
         // Takes the last 2–5 digit number followed by "m", e.g. "4x100m" gives 100 and "60m
         // hurdles" gives 60. No match gives 0.
-        var distance = (int)(Distance().Match(name) is { Success: true } match
-                             && int.TryParse(match.Groups[1].Value, NumberStyles.None, CultureInfo.InvariantCulture, out var metres)
+        var distance = Distance().Match(name) is { Success: true } match
+                       && int.TryParse(match.Groups[1].Value, NumberStyles.None, CultureInfo.InvariantCulture, out var metres)
             ? metres
-            : 0);
+            : 0;
 
         if (discipline == DisciplineType.Relay)
         {

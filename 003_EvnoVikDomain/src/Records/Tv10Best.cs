@@ -47,9 +47,8 @@ public sealed class Tv10Best : Entity
         // The result is trimmed before its sort value is read.
         Id = id; Category = category; Event = @event; WindAided = windAided; Result = result.Trim();
         // An unreadable result throws, so no line exists without a SortValue.
-        var sortValue = Tv10Lists.SortValue(@event, Result)
+        SortValue = Tv10Lists.SortValue(@event, Result)
             ?? throw new DomainException($"The result '{result}' cannot be read.");
-        SortValue = sortValue;
         // The athlete's name is trimmed but not checked for being empty.
         AthleteName = athleteName.Trim();
         // Blank optional fields are stored as null.

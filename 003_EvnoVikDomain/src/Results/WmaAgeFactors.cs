@@ -31,7 +31,7 @@ public static partial class WmaAgeFactors
     /// <summary>For a masters age group (age 35 and older) the factor at the start of the age group;<br />
     /// under 35 there is no group and the result is null.</summary>
     public static double? GroupFactor(string key, Sex sex, int age) =>
-        age >= 35 ? Factor(key, sex, age / 5 * 5) : null;
+        age >= MastersClasses.FirstAge ? Factor(key, sex, age / 5 * 5) : null;
 
     /// <summary>The age-graded performance: the performance multiplied by the factor.</summary>
     public static double Graded(double performance, double factor) => performance * factor;

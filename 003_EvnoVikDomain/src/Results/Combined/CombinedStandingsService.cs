@@ -31,9 +31,9 @@ public sealed class CombinedStandingsService
             var samePlace = i > 0 && Compare(active[i - 1], cur) == 0;
             // Every row in a group of equal totals is flagged as an undecided tie.
             // TieDecidedByPlaces is never set here.
-            var firstOfTie = i < active.Count - 1 && Compare(cur, active[i + 1]) == 0;
+            var tiedWithNext = i < active.Count - 1 && Compare(cur, active[i + 1]) == 0;
             if (!samePlace) rank = i + 1;
-            standings.Add(new CombinedStanding(cur.Input.Key, rank, cur.Total, false, false, false, samePlace || firstOfTie));
+            standings.Add(new CombinedStanding(cur.Input.Key, rank, cur.Total, false, false, false, samePlace || tiedWithNext));
         }
 
         // Athletes out of the competition come after the ranked ones, highest total first, with no

@@ -60,14 +60,14 @@ public static class NextRoundDistribution
         for (var start = 0; start < athletesBestFirst.Count; start += heatCount)
         {
             var row = start / heatCount;
-            var group = athletesBestFirst.Skip(start).Take(heatCount).ToList();
+            var rowAthletes = athletesBestFirst.Skip(start).Take(heatCount).ToList();
             // A short last row uses only the first heats in its direction, as in Serpentine.
             var order = Enumerable.Range(0, heatCount)
                 .Select(column => row % 2 == 0 ? column : heatCount - 1 - column)
-                .Take(group.Count)
+                .Take(rowAthletes.Count)
                 .ToList();
 
-            foreach (var athleteId in group)
+            foreach (var athleteId in rowAthletes)
             {
                 var athleteGroup = groupOf(athleteId);
                 // Ties on group count go to the heat earliest in this row's direction. An athlete

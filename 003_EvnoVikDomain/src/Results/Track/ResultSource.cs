@@ -1,6 +1,6 @@
 namespace EvnoVik.Domain.Results.Track;
 
-/// <summary>Where a time came from ā typed in, or read from a timing device.</summary>
+/// <summary>Where a time came from — typed in, or read from a timing device.</summary>
 public enum ResultSource
 {
     /// <summary>

@@ -38,7 +38,7 @@ public sealed class TrackSplit : Entity
     public void Change(long timeMilliseconds)
     {
         // 86,400,000 ms is 24 hours, and exactly one day is still accepted.
-        if (timeMilliseconds <= 0 || timeMilliseconds > 86_400_000)
+        if (timeMilliseconds <= 0 || timeMilliseconds > TimeSpan.MillisecondsPerDay)
         {
             throw new DomainException("A split time is more than zero and less than a day.");
         }

@@ -36,8 +36,8 @@ public static partial class SpecPattern
     internal static partial Regex KilogramRegex();
 
     [GeneratedRegex("^\\d+K?W$")]
-    internal static partial Regex WattRegex();
+    internal static partial Regex WalkCodeRegex();
 
     [GeneratedRegex("^\\d+M?H$")]
-    internal static partial Regex HertzRegex();
+    internal static partial Regex HurdleCodeRegex();
 }
