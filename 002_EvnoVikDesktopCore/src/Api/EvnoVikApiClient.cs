@@ -446,7 +446,7 @@ public sealed class EvnoVikApiClient : IEvnoVikApi
                 var text = detail.GetString();
 
                 // When the interface is in Estonian and the server sent an Estonian text, that one is shown.
-                if (Loc.Instance.Language == "et"
+                if (Loc.Instance.Language == Loc.Estonian
                     && problem.TryGetProperty("detailEt", out var detailEt)
                     && detailEt.ValueKind == JsonValueKind.String
                     && !string.IsNullOrEmpty(detailEt.GetString()))

@@ -4,8 +4,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace EvnoVik.Desktop.Core.Api;
 
 /// <summary>
-/// SignalR connection of the desktop client (ICT.md §5: WebSocket updates, automatic reconnection). Joins the open competition group and raises a <see cref="Resynchronized"/> event
-/// after a reconnect so the application can re-read the state on the REST API. Realtime remains a speed hint (ICT.md §21).
+/// SignalR connection of the desktop client (WebSocket updates, automatic reconnection). Joins the open competition group and raises a <see cref="Resynchronized"/> event
+/// after a reconnect so the application can re-read the state on the REST API. Realtime remains a speed hint.
 /// </summary>
 public sealed class RealtimeClient : IRealtimeClient
 {

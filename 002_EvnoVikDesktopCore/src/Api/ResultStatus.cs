@@ -4,7 +4,7 @@ using System.Text.Json;
 namespace EvnoVik.Desktop.Core.Api;
 
 /// <summary>
-/// Status of a heat's results (ICT.md §8.1).
+/// Status of a heat's results.
 /// </summary>
 public enum ResultStatus
 {
@@ -14,9 +14,9 @@ public enum ResultStatus
     /// <summary>Result has been saved (heat closed).</summary>
     Unofficial,
 
-    /// <summary>Checked (Phase 7).</summary>
+    /// <summary>Checked.</summary>
     Checked,
 
-    /// <summary>Accepted official document (Phase 7).</summary>
+    /// <summary>Accepted official document.</summary>
     Official
 }

@@ -39,7 +39,7 @@ public sealed class CallRoomViewModel : ObservableObject
         CloseCommand = new AsyncCommand(CloseAsync, () => IsOpen, Report);
         ReopenCommand = new AsyncCommand(ReopenAsync, () => CanReopen, Report);
         // A null code falls back to English.
-        SetLanguageCommand = new DelegateCommand<string>((code) => Loc.Instance.SetLanguage(code ?? "en"));
+        SetLanguageCommand = new DelegateCommand<string>((code) => Loc.Instance.SetLanguage(code ?? Loc.English));
     }
 
     /// <summary>From the host: the yes/no of the DNE question at Close.</summary>
@@ -154,8 +154,7 @@ public sealed class CallRoomViewModel : ObservableObject
     public async Task OpenAsync(CallRoomHeatInfo? heat)
     {
         if (_source == null || heat == null) return;
-        var room = await _source.OpenAsync(heat.HeatId);
-        Show(room);
+        Show(await _source.OpenAsync(heat.HeatId));
         // Opening changes the heat's state, so the heat list is read again.
         await LoadHeatsAsync();
     }
@@ -167,8 +166,7 @@ public sealed class CallRoomViewModel : ObservableObject
         // change.
         if (_source is not { } source || athlete is not { } a || _room is not { } room) return;
         await source.ToggleAsync(a.HeatAthleteId);
-        var current = await source.GetAsync(room.HeatId);
-        Show(current);
+        Show(await source.GetAsync(room.HeatId));
         await LoadHeatsAsync();
     }
 
@@ -184,8 +182,7 @@ public sealed class CallRoomViewModel : ObservableObject
 
         var dne = await source.CloseAsync(room.HeatId);
         // Close returns only the count, so the room is read again for its new state.
-        var current = await source.GetAsync(room.HeatId);
-        Show(current);
+        Show(await source.GetAsync(room.HeatId));
         await LoadHeatsAsync();
         Status = Loc.F("The call room is closed. DNE: {0}.", dne);
     }
@@ -195,8 +192,7 @@ public sealed class CallRoomViewModel : ObservableObject
     {
         if (_source is not { } source || _room is not { } room) return;
         await source.ReopenAsync(room.HeatId);
-        var current = await source.GetAsync(room.HeatId);
-        Show(current);
+        Show(await source.GetAsync(room.HeatId));
         await LoadHeatsAsync();
     }
 
@@ -212,8 +208,7 @@ public sealed class CallRoomViewModel : ObservableObject
             await LoadHeatsAsync();
             if (_room is { } room)
             {
-                var current = await _source.GetAsync(room.HeatId);
-                Show(current);
+                Show(await _source.GetAsync(room.HeatId));
             }
 
             // Reached only on success; a failure leaves the status to Report.

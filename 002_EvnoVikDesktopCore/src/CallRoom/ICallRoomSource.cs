@@ -4,7 +4,7 @@ namespace EvnoVik.Desktop.Core.CallRoom;
 
 /// <summary>
 /// What the call-room client needs: log in, find a competition, pick the call to display and
-/// run it. Server state is the only truth — every method re-reads or applies, nothing
+/// run it. Server state is the only truth — every method re-reads or applies, nothing
 /// is cached between calls, so a crash of the panel costs the officials nothing.
 /// </summary>
 public interface ICallRoomSource

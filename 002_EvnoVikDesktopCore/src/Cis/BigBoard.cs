@@ -135,22 +135,16 @@ public sealed class BigBoardViewModel : ObservableObject, IDisposable
         // The heat now running is the very round that is shown; if the event has run its
         // course, the board shows it as finished.
         var heat = _running().FirstOrDefault(h => h.EventId == shown.EventId && h.RoundNumber == shown.Round);
-        var now = ToLine(heat?.Now);
-        var next = ToLine(heat?.Next);
-        var last = ToLine(heat?.Last);
-
-        Now = now;
-        Next = next;
-        Last = last;
+        Now = ToLine(heat?.Now);
+        Next = ToLine(heat?.Next);
+        Last = ToLine(heat?.Last);
         // No matching heat means the round is no longer running.
         LiveDetail = heat is null ? Loc.T("Finished")
             : heat.Round is not null ? Loc.T("Round") + " " + heat.Round
             : heat.Bar is not null ? Loc.T("Bar") + " " + heat.Bar : string.Empty;
 
-        var clock = heat?.Clock?.Text ?? string.Empty;
-        var state = heat?.Clock?.State ?? string.Empty;
-        LiveClock = clock;
-        LiveClockState = state;
+        LiveClock = heat?.Clock?.Text ?? string.Empty;
+        LiveClockState = heat?.Clock?.State ?? string.Empty;
         LiveMark = heat?.Mark switch
         {
             CisMark.EndOfRound => Loc.T("End of the round"),
@@ -276,10 +270,9 @@ public sealed class BigBoardViewModel : ObservableObject, IDisposable
     {
         _shown = (eventId, round);
         Title = title;
-        var now = DateTime.UtcNow;
         // A newly chosen round starts on its first page and keeps it for the full page time.
         _page = 0;
-        _pageAt = now;
+        _pageAt = DateTime.UtcNow;
         Layout = topThree ? "top3" : "summary";
         Shown = Loc.T(topThree ? "The three best" : "Summary of the round chosen") + ": " + title;
         await ReadAsync();
@@ -322,7 +315,7 @@ public sealed class BigBoardViewModel : ObservableObject, IDisposable
         _readAt = DateTime.UtcNow;
         try
         {
-            var board = await source.RoundAsync(shown.Item1, shown.Item2);
+            var board = await source.RoundAsync(shown.EventId, shown.Round);
             // Another round may have been chosen while this one was being read.
             if (_shown != shown)
             {

@@ -33,7 +33,7 @@ public sealed record CisTimetableItem(TimetableRowInfo Row, bool Running)
 
 
 /// <summary>
-/// Display marks the CIS panel keeps per athlete (ICT.md §12.5: END OF ROUND, REGROUP, END OF
+/// Display marks the CIS panel keeps per athlete (END OF ROUND, REGROUP, END OF
 /// FLIGHT). The operator writes a mark next to the athlete's 1st-5th round figures instead of
 /// paper clips or masking tape on the results printout.
 /// </summary>
@@ -85,7 +85,7 @@ public interface IFavouriteStore
 }
 
 /// <summary>One athlete line of a heat card ("Last", "Up now", "Next").</summary>
-public sealed class CisAthleteLine(string label, CisAthleteInfo athlete, bool isFavourite, bool IsNow = false) : ObservableObject
+public sealed class CisAthleteLine(string label, CisAthleteInfo athlete, bool isFavourite, bool isNow = false) : ObservableObject
 {
     private bool _isFavourite = isFavourite;
 
@@ -93,7 +93,7 @@ public sealed class CisAthleteLine(string label, CisAthleteInfo athlete, bool is
     public CisAthleteInfo Athlete { get; } = athlete;
 
     /// <summary>The athlete who is up now; the card shows that line strongest.</summary>
-    public bool IsNow { get; } = IsNow;
+    public bool IsNow { get; } = isNow;
 
     public string Bib => Athlete.Bib;
 

@@ -8,7 +8,7 @@ using EvnoVik.Desktop.Core.Results;
 
 namespace EvnoVik.Desktop.Core.Cis;
 
-/// <summary>View model of the Call Into Stadium page (issue #343).</summary>
+/// <summary>View model of the Call Into Stadium page.</summary>
 public sealed class CisViewModel : ObservableObject
 {
     private readonly Func<string, ICisSource> _connect;
@@ -44,7 +44,7 @@ public sealed class CisViewModel : ObservableObject
         RefreshCommand = new AsyncCommand(RefreshAsync, () => _competition is not null, Report);
         ToggleFavouriteCommand = new DelegateCommand<string>(ToggleFavourite);
 
-        // The big board (issue #344).
+        // The big board.
         Board = new BigBoardViewModel(() => _source, () => _running);
         BoardLiveCommand = new AsyncCommand(SendLiveToBoardAsync, () => _running.Count > 0, Report);
         BoardSummaryCommand = new AsyncCommand(() => SendToBoardAsync(false), () => _chosen is not null, Report);
@@ -62,7 +62,7 @@ public sealed class CisViewModel : ObservableObject
 
     public DelegateCommand<string> SetLanguageCommand { get; }
 
-    /// <summary>The second screen that can follow the page (issue #344).</summary>
+    /// <summary>The second screen that can follow the page.</summary>
     public BigBoardViewModel Board { get; }
 
     public AsyncCommand BoardSummaryCommand { get; }
@@ -284,7 +284,7 @@ public sealed class CisViewModel : ObservableObject
             var noun = Loc.T(track ? "heat" : "flight");
             var word = heat.Status switch { HeatStatus.InProgress => Loc.T("In progress"), HeatStatus.Closed => Loc.T("Closed"), HeatStatus.Ready => Loc.T("Ready"), _ => string.Empty };
             // This capitalises the localised noun, for example "heat" and 2 give "Heat 2".
-            var bar = $"{char.ToUpper(noun[0])}{noun[1..]} {heat.Number}";
+            var title = $"{char.ToUpper(noun[0])}{noun[1..]} {heat.Number}";
             var detail = word.Length > 0 ? " - " + word : string.Empty;
             if (heat.BarHeightCentimetres is int centimetres) detail += " - " + Loc.T("Bar") + " " + Measure.Format(centimetres);
             // Each cell takes the athlete's mark at the same position, or is empty past their
@@ -293,7 +293,7 @@ public sealed class CisViewModel : ObservableObject
             if (heat.GridHeights is { Count: > 0 } grid)
             {
                 var barNow = heat.BarHeightCentimetres;
-                Heats.Add(new(bar + detail, heat.Rows.Select(r => new CisRowViewModel(r, IsFavourite(r.Bib), track,
+                Heats.Add(new(title + detail, heat.Rows.Select(r => new CisRowViewModel(r, IsFavourite(r.Bib), track,
                     grid.Select((h, i) => new CisHeightCell(
                         r.HeightMarks is { } marks && i < marks.Count ? marks[i] : string.Empty,
                         h == barNow,
@@ -311,13 +311,13 @@ public sealed class CisViewModel : ObservableObject
                 // There are at least three columns. Attempt counts 2, 5 and 4 give five; no rows
                 // give three.
                 var columns = Math.Max(attempts.Select(a => a.Count).DefaultIfEmpty(0).Max(), 3);
-                Heats.Add(new(bar + detail, heat.Rows.Select((r, n) => new CisRowViewModel(r, IsFavourite(r.Bib), track,
+                Heats.Add(new(title + detail, heat.Rows.Select((r, n) => new CisRowViewModel(r, IsFavourite(r.Bib), track,
                     Enumerable.Range(0, columns).Select(i => new CisHeightCell(i < attempts[n].Count ? attempts[n][i] : string.Empty, false, false)).ToList())).ToList(),
                     string.Empty, Enumerable.Range(1, columns).Select(i => new CisHeightCell(i.ToString(System.Globalization.CultureInfo.InvariantCulture), false, false)).ToList(),
                     string.Empty, string.Empty));
             }
             else
-                Heats.Add(new(bar + detail, heat.Rows.Select(r => new CisRowViewModel(r, IsFavourite(r.Bib), track)).ToList(), string.Empty, null, string.Empty, Loc.T("Lane")));
+                Heats.Add(new(title + detail, heat.Rows.Select(r => new CisRowViewModel(r, IsFavourite(r.Bib), track)).ToList(), string.Empty, null, string.Empty, Loc.T("Lane")));
         }
     }
 
@@ -332,7 +332,7 @@ public sealed class CisViewModel : ObservableObject
                      : track ? Loc.T("In progress") : string.Empty;
         var lines = new List<CisAthleteLine>();
         if (heat.Last is { } last) lines.Add(new(Loc.T("Last"), last, IsFavourite(last.Bib)));
-        if (heat.Now is { } now) lines.Add(new(Loc.T("Up now"), now, IsFavourite(now.Bib), IsNow: true));
+        if (heat.Now is { } now) lines.Add(new(Loc.T("Up now"), now, IsFavourite(now.Bib), isNow: true));
         if (heat.Next is { } next) lines.Add(new(Loc.T("Next"), next, IsFavourite(next.Bib)));
         var note = heat.Mark switch
         {

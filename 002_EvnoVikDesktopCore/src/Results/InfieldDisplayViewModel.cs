@@ -289,10 +289,10 @@ public sealed class InfieldDisplayViewModel : ObservableObject, IDisposable
         // AUTO is the operator's "I am doing nothing at all, show what is
         // happening": the mark for a short while when one has just gone in,
         // whose go it is, and the leader board otherwise.
-        var atimer = _lastResult.HasValue && DateTime.UtcNow - _lastResultAt < ResultShown;
+        var resultStillShown = _lastResult.HasValue && DateTime.UtcNow - _lastResultAt < ResultShown;
         var layout = Mode switch
         {
-            "auto" => card is null ? "blank" : atimer ? "result" : card.Up is not null ? "athlete" : card.Rows.Count > 0 ? "standings" : "blank",
+            "auto" => card is null ? "blank" : resultStillShown ? "result" : card.Up is not null ? "athlete" : card.Rows.Count > 0 ? "standings" : "blank",
             "athlete" => card?.Up is not null ? "athlete" : "blank",
             "result" => _lastResult.HasValue ? "result" : "blank",
             "standings" => card is { Rows.Count: > 0 } ? "standings" : "blank",
@@ -300,18 +300,17 @@ public sealed class InfieldDisplayViewModel : ObservableObject, IDisposable
             "text" => "text",
             _ => "blank"
         };
-        var screen = layout;
 
         // Empty parts are dropped, so a field heat, which has no bar, reads as just the event and
         // the attempt.
-        Title = card is null || screen is "text" or "clock" or "blank"
+        Title = card is null || layout is "text" or "clock" or "blank"
             ? string.Empty
-            : string.Join("  ·  ", new[] { card.Event, card.Bar, screen == "athlete" ? card.AttemptText : null }
+            : string.Join("  ·  ", new[] { card.Event, card.Bar, layout == "athlete" ? card.AttemptText : null }
                 .Where(s => !string.IsNullOrEmpty(s)));
 
         // Text and blank set none of these fields, so they keep their last values. Layout decides
         // what is visible.
-        switch (screen)
+        switch (layout)
         {
             case "athlete":
                 // The athlete layout is chosen only when card.Up is set.

@@ -26,8 +26,8 @@ public static class Measure
                 return null;
             // A single decimal digit means tenths, so "16.3" gives 1630 and "16.29" gives 1629.
             decimals *= parts[1].Length == 1 ? 10 : 1;
-            var value2 = metres * 100 + decimals;
-            return value2 > 0 ? value2 : null;
+            var centimetres = metres * 100 + decimals;
+            return centimetres > 0 ? centimetres : null;
         }
         if (!int.TryParse(value, NumberStyles.None, CultureInfo.InvariantCulture, out var whole) || whole <= 0)
             return null;

@@ -128,7 +128,7 @@ public sealed class NextRoundViewModel : ObservableObject
     public bool CanGenerate => _session.CanConfirmResults && _roundFinished && _nextRoundId is not null && Rows.Any(x => x.Selected);
 
     /// <summary>Adding a round is the administrator's, as creating the event itself is.</summary>
-    public bool CanAddRound => _session.Roles.Contains("Administrator");
+    public bool CanAddRound => _session.Roles.Contains(UserSession.Administrator);
 
     private bool _draw = true;
 

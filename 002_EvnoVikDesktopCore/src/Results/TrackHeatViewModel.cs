@@ -340,12 +340,10 @@ public sealed class TrackHeatViewModel : HeatViewModelBase, IDisposable
     {
         var warnings = plan.Warnings.ToList();
 
-        decimal wind;
         if (plan.Wind is { } measured)
         {
-            wind = measured;
             // The wind from the file is saved only when the heat measures wind.
-            if (WindMeasured) await SaveWindAsync(wind);
+            if (WindMeasured) await SaveWindAsync(measured);
         }
 
         var taken = 0;
@@ -359,8 +357,7 @@ public sealed class TrackHeatViewModel : HeatViewModelBase, IDisposable
             {
                 if (change.Milliseconds != null)
                 {
-                    var e = change.Milliseconds.Value;
-                    await Api.SubmitTrackResultAsync(HeatId, change.HeatAthleteId, e,
+                    await Api.SubmitTrackResultAsync(HeatId, change.HeatAthleteId, change.Milliseconds.Value,
                         change.Place, null, source: source);
                     taken++;
                 }

@@ -67,10 +67,10 @@ public static class TrackTime
             if (digits.Length is 0 or > 6 || !digits.All(char.IsAsciiDigit))
                 return null;
             var milliseconds = digits.Length > 3 ? digits[..3] : digits;
-            var value3 = long.Parse(milliseconds, CultureInfo.InvariantCulture);
+            var unscaled = long.Parse(milliseconds, CultureInfo.InvariantCulture);
             // «12.5» scales 5 to 500 ms and «12.05» scales 5 to 50 ms.
             var scale = milliseconds.Length switch { 1 => 100, 2 => 10, _ => 1 };
-            fraction = value3 * scale;
+            fraction = unscaled * scale;
             // «12.3456» gives 345 plus 1, so extra digits never round the time down.
             if (digits.Length > 3 && digits[3..].Any(c => c != '0'))
                 fraction++;

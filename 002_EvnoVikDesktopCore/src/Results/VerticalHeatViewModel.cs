@@ -144,8 +144,7 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
 
             if (Selected is null)
             {
-                var lowest = LowestStartAbove();
-                if (lowest is int start)
+                if (LowestStartAbove() is int start)
                 {
                     return Loc.F(
                         "Nobody jumps at this height: the lowest starting height is {0}. Raise the bar.",
@@ -245,17 +244,17 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
             .Select(a => new
             {
                 Athlete = a,
-                Mine = a.Attempts.Where(x => x.HeightCentimetres == bar).ToList(),
+                AtBar = a.Attempts.Where(x => x.HeightCentimetres == bar).ToList(),
             })
-            .Where(x => x.Mine.All(t => t.Outcome == VerticalAttemptOutcome.Failed) &&
-                x.Mine.Count < 3)
+            .Where(x => x.AtBar.All(t => t.Outcome == VerticalAttemptOutcome.Failed) &&
+                x.AtBar.Count < 3)
             .ToList();
 
         // Fewest attempts at this height go first, so everybody takes attempt n before anyone
         // takes attempt n+1. For example, A with one failure and B with none gives B. Ties go by
         // starting position.
         return entered
-            .OrderBy(x => x.Mine.Count)
+            .OrderBy(x => x.AtBar.Count)
             .ThenBy(x => x.Athlete.StartingPosition)
             .Select(x => (Guid?)x.Athlete.HeatAthleteId)
             .FirstOrDefault();
@@ -302,7 +301,7 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
         }
         catch (Exception ex) when (OfflineQueue.IsTransient(ex))
         {
-            AtTheBarHere(typed.Value);
+            SetBarLocally(typed.Value);
         }
     }
 
@@ -310,7 +309,7 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
     /// Applies the shown snapshot with only the bar replaced. Clearing _enteredBy makes Apply treat
     /// the change as arrived, so the selection jumps to the first athlete due at the new height.
     /// </summary>
-    private void AtTheBarHere(int bar)
+    private void SetBarLocally(int bar)
     {
         var info = _shown;
         if (info is null)
@@ -389,7 +388,7 @@ public sealed class VerticalHeatViewModel : HeatViewModelBase
             }
 
             BarHeightText = Measure.Format(bar);
-            AtTheBarHere(bar);
+            SetBarLocally(bar);
         }
     }
 

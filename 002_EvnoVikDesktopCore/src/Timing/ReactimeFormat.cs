@@ -124,14 +124,14 @@ public static class ReactimeFormat
             // A row too short for the reaction column, or whose time does not parse, gets null and
             // is skipped below.
             int? reaction = reactionColumn < field.Length ? ParseMilliseconds(field[reactionColumn]) : null;
-            // Holds the lane; only a positive whole number counts, so 0 or L3 leaves it null.
-            int? bib = laneColumn >= 0 && laneColumn < field.Length && int.TryParse(field[laneColumn], NumberStyles.None, CultureInfo.InvariantCulture, out int lane) && lane > 0 ? lane : (int?)null;
-            string? bvalue = bibColumn >= 0 && bibColumn < field.Length && field[bibColumn].Length > 0 ? field[bibColumn] : null;
+            // Only a positive whole number counts as a lane, so 0 or L3 leaves it null.
+            int? lane = laneColumn >= 0 && laneColumn < field.Length && int.TryParse(field[laneColumn], NumberStyles.None, CultureInfo.InvariantCulture, out int number) && number > 0 ? number : null;
+            string? bib = bibColumn >= 0 && bibColumn < field.Length && field[bibColumn].Length > 0 ? field[bibColumn] : null;
             // Rows without a reaction, or with neither lane nor bib, are left out without an
             // error, so the result may be empty.
-            if (reaction is { } value && (bib != null || bvalue != null))
+            if (reaction is { } value && (lane != null || bib != null))
             {
-                rows.Add(new ReactionRow(bvalue, bib, value));
+                rows.Add(new ReactionRow(bib, lane, value));
             }
         }
 

@@ -64,7 +64,6 @@ public static class TimingImport
             if (target is null) continue;
 
             TimingChange change;
-            int? reactionMs;
             // A line with a place must have a readable time, or it is skipped with a warning and
             // its flag is never looked at. Only a line without a place is read as a status.
             if (row.Place is not null)
@@ -104,13 +103,12 @@ public static class TimingImport
             }
 
             // The reaction is attached to timed lines and status lines alike.
-            reactionMs = ReactimeFormat.ParseMilliseconds(row.Reaction);
-            if (reactionMs is { } n)
+            if (ReactimeFormat.ParseMilliseconds(row.Reaction) is { } n)
             {
                 change = change with { ReactionMilliseconds = n };
                 // A reaction under 100 ms is still recorded; the warning only flags it. For
                 // example, 95 ms is shown as "0.095 s".
-                if (n < 100)
+                if (n < ReactimeFormat.FalseStartMilliseconds)
                 {
                     warnings.Add(Loc.F(
                         "{0}: reaction time {1:0.000} s is under 0.100 s - a false start?",
@@ -148,7 +146,7 @@ public static class TimingImport
             var target = Find(targets, row.Bib, row.Lane, Label(row.Bib, row.Lane, null), warnings);
             if (target is null) continue;
 
-            if (row.Milliseconds < 100)
+            if (row.Milliseconds < ReactimeFormat.FalseStartMilliseconds)
             {
                 warnings.Add(Loc.F("{0}: reaction time {1:0.000} s is under 0.100 s - a false start?", target.Name, row.Milliseconds / 1000.0));
             }

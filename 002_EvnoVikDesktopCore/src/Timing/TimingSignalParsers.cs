@@ -89,9 +89,9 @@ public sealed class OmegaParser
                     break;
                 case "RWM":
                     // Only the first reading in the body is taken.
-                    if (WindOf(body) is { } mph)
+                    if (WindOf(body) is { } wind)
                     {
-                        signals.Add(new TimingSignal(TimingSignalKind.Wind, Wind: mph));
+                        signals.Add(new TimingSignal(TimingSignalKind.Wind, Wind: wind));
                     }
 
                     break;
@@ -208,9 +208,9 @@ public sealed class RunningTimeParser
         int minutes = match.Groups[1].Success ? int.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture) : 0;
         int seconds = int.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
         // Decimals are padded on the right: "12.3" gives 300, "12.34" gives 340.
-        int tenths = int.Parse(match.Groups[3].Value.PadRight(3, '0')[..3], CultureInfo.InvariantCulture);
+        int milliseconds = int.Parse(match.Groups[3].Value.PadRight(3, '0')[..3], CultureInfo.InvariantCulture);
         // "1:02.34" gives (60 + 2) × 1000 + 340 = 62340. Seconds are not capped, so "1:75.0" gives
         // 135000.
-        return ((minutes * 60L) + seconds) * 1000 + tenths;
+        return ((minutes * 60L) + seconds) * 1000 + milliseconds;
     }
 }

@@ -21,7 +21,7 @@ public enum OperationKind
     JumpOffAttempt,
 }
 
-/// <summary>Where a queued entry stands. <c>Pending</c> covers its first delivery and any later retry.</summary>
+/// <summary>Where a queued entry stands. <c>Pending</c> covers its first delivery and any later retry.</summary>
 public enum OperationState
 {
     /// <summary>
@@ -33,7 +33,7 @@ public enum OperationState
 }
 
 /// <summary>
-/// Outcome of one <see cref="OfflineOutbox.FlushAsync"/> pass.
+/// Outcome of one <see cref="OfflineQueue.FlushAsync"/> pass.
 /// </summary>
 public enum FlushResult
 {
