@@ -79,7 +79,7 @@ public partial class MainWindow : Window
     #endregion
 
     /// <summary>Viimane serveriaadress jääb masinas meelde ja täidetakse kastis eelnevalt.</summary>
-    private static readonly string SettingsPath = Path.Combine(
+    private static readonly string ServerPath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "EvnoVik", "Cis", "server.txt");
 
     /// <summary>Viimane valitud teema.</summary>
@@ -95,7 +95,7 @@ public partial class MainWindow : Window
     {
         // Keel enne InitializeComponent-i, et sildid saaksid kohe õige keele.
         Loc.Instance.UseStore(Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "obtaRix", "cis-language.txt"), "et");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "obtaRix", "cis-language.txt"), Loc.Estonian);
         InitializeComponent();
         // A missing file, or any stored value other than "light", gives the dark theme.
         ApplyTheme(File.Exists(ThemePath) ? File.ReadAllText(ThemePath).Trim() != "light" : true);
@@ -157,7 +157,7 @@ public partial class MainWindow : Window
     {
         // The per-user file takes precedence over server.txt next to the executable. Empty or
         // whitespace-only files are skipped.
-        foreach (var path in new[] { SettingsPath, Path.Combine(AppContext.BaseDirectory, "server.txt") })
+        foreach (var path in new[] { ServerPath, Path.Combine(AppContext.BaseDirectory, "server.txt") })
         {
             try
             {
@@ -173,8 +173,8 @@ public partial class MainWindow : Window
     {
         try
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(SettingsPath)!);
-            File.WriteAllText(SettingsPath, server.Trim());
+            Directory.CreateDirectory(Path.GetDirectoryName(ServerPath)!);
+            File.WriteAllText(ServerPath, server.Trim());
         }
         catch (IOException) { }
     }
