@@ -246,7 +246,7 @@ public sealed class Competition : Entity
         State = CompetitionState.Finished;
     }
 
-    /// <summary>Open a mistakenly finished competition again (competition page 7).</summary>
+    /// <summary>Open a mistakenly finished competition again.</summary>
     public void Reopen()
     {
         // Reopening goes to Running rather than Ready, so Finish can be called again at once

@@ -3,8 +3,7 @@ using EvnoVik.Domain.Common;
 namespace EvnoVik.Domain.Competitions;
 
 /// <summary>
-/// A screen — arvutitabloo — of the competition: a name, and what is on it
-/// (competition page 5.2).
+/// A screen — arvutitabloo — of the competition: a name, and what is on it.
 /// </summary>
 public sealed class CompetitionScreen : Entity
 {
@@ -25,7 +24,7 @@ public sealed class CompetitionScreen : Entity
     /// <summary>Free text of a plain screen (a message, a sponsor).</summary>
     public string? Text { get; private set; }
 
-    /// <summary>Lines a board shows (screen 2.1.3: three to forty).</summary>
+    /// <summary>Lines a board shows (three to forty).</summary>
     public int? Lines { get; private set; }
 
     public int? Seconds { get; private set; }

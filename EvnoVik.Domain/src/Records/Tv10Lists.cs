@@ -133,15 +133,15 @@ public static class Tv10Lists
     /// </summary>
     public static string? CategoryOf(Sex sex, string? ageClass)
     {
-        var veteran = string.Equals(ageClass?.Trim(), "V", StringComparison.OrdinalIgnoreCase);
-        var junior = string.Equals(ageClass?.Trim(), "N", StringComparison.OrdinalIgnoreCase);
+        var older = string.Equals(ageClass?.Trim(), "V", StringComparison.OrdinalIgnoreCase);
+        var younger = string.Equals(ageClass?.Trim(), "N", StringComparison.OrdinalIgnoreCase);
 
         return sex switch
         {
-            Sex.Male when veteran => "PV",
-            Sex.Male when junior => "PN",
-            Sex.Female when veteran => "TV",
-            Sex.Female when junior => "TN",
+            Sex.Male when older => "PV",
+            Sex.Male when younger => "PN",
+            Sex.Female when older => "TV",
+            Sex.Female when younger => "TN",
             _ => null,
         };
     }

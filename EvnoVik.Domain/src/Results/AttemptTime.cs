@@ -7,7 +7,7 @@ public static class AttemptTime
 {
     /// <summary>
     /// How long the athlete has for the next attempt, in seconds.
-    /// <param name="discipline">TrackRun or Jump in this program.</param>
+    /// <param name="discipline">VerticalJump, or the discipline of a horizontal jump or throw.</param>
     /// <param name="poleVault">An attempt there will take a bar on.</param>
     /// <param name="combinedEvent">A multi-event.</param>
     /// <param name="left">How many attempts the athlete has left there will be more.</param>

@@ -157,7 +157,7 @@ public static partial class WaScoringTables
             case DisciplineType.Track:
                 // A given distance takes priority over any distance in the name.
                 var metres = distanceMetres ?? DistanceInName(text);
-                var outdoor = outsideStadium || EventDefinition.LooksOutsideStadium(code, name);
+                var onRoad = outsideStadium || EventDefinition.LooksOutsideStadium(code, name);
                 // Cross-country and similar races are excluded before the walk and road checks can
                 // give them a key.
                 if (Has(text, "kross", "cross", "murdmaa", "ekiden", "tunnijooks", "viimase")) return null;
@@ -165,7 +165,7 @@ public static partial class WaScoringTables
                 {
                     if (Has(text, "poolmaraton", "half")) return "road HMW";
                     if (Has(text, "maraton", "marathon")) return "road MarW";
-                    return outdoor
+                    return onRoad
                         ? metres switch
                         {
                             3000 => "road 3kmW",
@@ -225,7 +225,7 @@ public static partial class WaScoringTables
                     return steeple is not null && HurdleCentimetres(text) is { } height && Math.Abs(height - (male ? 91.4 : 76.2)) > 0.05 ? null : steeple;
                 }
 
-                if (outdoor || Has(text, "maantee", "poolmaraton", "maraton", "marathon"))
+                if (onRoad || Has(text, "maantee", "poolmaraton", "maraton", "marathon"))
                 {
                     if (Has(text, "poolmaraton", "half")) return "road HM";
                     if (Has(text, "maraton", "marathon")) return "road Marathon";

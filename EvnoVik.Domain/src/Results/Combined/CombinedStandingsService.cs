@@ -38,8 +38,8 @@ public sealed class CombinedStandingsService
 
         // Athletes out of the competition come after the ranked ones, highest total first, with no
         // rank.
-        foreach (var out_ in scored.Where(x => x.Input.OutOfCompetition && !x.Input.Disqualified).OrderByDescending(x => x.Total))
-            standings.Add(new CombinedStanding(out_.Input.Key, null, out_.Total, false, true, false, false));
+        foreach (var outOfCompetition in scored.Where(x => x.Input.OutOfCompetition && !x.Input.Disqualified).OrderByDescending(x => x.Total))
+            standings.Add(new CombinedStanding(outOfCompetition.Input.Key, null, outOfCompetition.Total, false, true, false, false));
 
         // Disqualified athletes come last, in input order, with total 0. They keep their
         // out-of-competition flag.

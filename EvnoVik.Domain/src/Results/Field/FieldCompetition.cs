@@ -14,14 +14,14 @@ public sealed record FieldCompetitionRules(
     {
         get
         {
-            var points = new List<(int, bool)>();
+            var points = new List<(int Round, bool Eliminates)>();
             // A regroup at or after the last attempt is ignored.
             if (RegroupAfter is { } a && a >= 1 && a < TotalAttempts) points.Add((a, true));
             var beforeLast = TotalAttempts - 1;
             // A before-last point at the same attempt as the qualifying regroup is dropped: with 6
             // attempts and RegroupAfter 5, only (5, true) remains.
-            if (RegroupBeforeLast && beforeLast >= 1 && points.All(p => p.Item1 != beforeLast)) points.Add((beforeLast, false));
-            return points.OrderBy(p => p.Item1).ToList();
+            if (RegroupBeforeLast && beforeLast >= 1 && points.All(p => p.Round != beforeLast)) points.Add((beforeLast, false));
+            return points.OrderBy(p => p.Round).ToList();
         }
     }
 }

@@ -27,7 +27,7 @@ namespace EvnoVik.Domain.Results.Track
                 .Where(IsRanked)
                 .OrderBy(x => x.DisplayTimeMilliseconds)
                 .ThenBy(x => x.FinishOrder ?? int.MaxValue)
-                .ThenBy(Thousandths)
+                .ThenBy(RawMicroseconds)
                 .ToList();
 
             var results = new List<TrackRankingResult>();
@@ -40,7 +40,7 @@ namespace EvnoVik.Domain.Results.Track
                 var current = ordered[i];
 
                 // Nothing separates two athletes when display time, finish order and
-                // raw (thousandths) time are all equal — a genuine tie.
+                // raw (microsecond) time are all equal — a genuine tie.
                 var tiedWithPrevious = i > 0 && NothingSeparates(ordered[i - 1], current);
 
                 results.Add(new TrackRankingResult(
@@ -62,11 +62,11 @@ namespace EvnoVik.Domain.Results.Track
             && x.OutOfCompetition == false;
 
         /// <summary>
-        /// The thousandths value used for comparison. Falls back to the display time
+        /// The raw time in microseconds used for comparison. Falls back to the display time
         /// when no raw time is known. Only used as a tie-break after display time and
         /// the manual sequence.
         /// </summary>
-        private static long Thousandths(TrackRankingInput x) =>
+        private static long RawMicroseconds(TrackRankingInput x) =>
             x.RawTimeMicroseconds ?? x.DisplayTimeMilliseconds * 1000L;
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace EvnoVik.Domain.Results.Track
         private static bool NothingSeparates(TrackRankingInput a, TrackRankingInput b) =>
             a.DisplayTimeMilliseconds == b.DisplayTimeMilliseconds
             && a.FinishOrder == b.FinishOrder
-            && Thousandths(a) == Thousandths(b);
+            && RawMicroseconds(a) == RawMicroseconds(b);
 
         // -----------------------------------------------------------------
         // Multi-heat sport: heats are ranked by TIME first, then HEAT RANK.
@@ -117,7 +117,7 @@ namespace EvnoVik.Domain.Results.Track
                     var inOrder = tie
                         .OrderBy(x => x.HeatRank ?? int.MaxValue)
                         .ThenBy(x => x.FinishOrder ?? int.MaxValue)
-                        .ThenBy(Thousandths)
+                        .ThenBy(RawMicroseconds)
                         .ToList();
 
                     for (var i = 0; i < inOrder.Count; i++)
