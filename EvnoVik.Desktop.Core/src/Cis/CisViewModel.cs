@@ -53,7 +53,7 @@ public sealed class CisViewModel : ObservableObject
         // The language is global, so switching it here switches it everywhere; this page then reloads.
         SetLanguageCommand = new DelegateCommand<string>(code =>
         {
-            Loc.Instance.SetLanguage(code ?? "en");
+            Loc.Instance.SetLanguage(code ?? Loc.English);
             // The command is synchronous, so the reload is fired off, and any failure ends up in
             // Status.
             Fire(RefreshAsync);
@@ -258,17 +258,17 @@ public sealed class CisViewModel : ObservableObject
     {
         // No source or no chosen round empties the round panes and forgets the round fingerprint.
         if (_source is null || _chosen is not { } chosen) { _lastRound = null; Summary.Clear(); Heats.Clear(); RoundTitle = string.Empty; return; }
-        var combined = await _source.RoundAsync(chosen.Row.CompetitionEventId, chosen.Row.RoundNumber);
+        var results = await _source.RoundAsync(chosen.Row.CompetitionEventId, chosen.Row.RoundNumber);
         // A reply for a round left while it was on its way is dropped; the newer choice loads its own.
         if (!Equals(chosen, _chosen)) return;
         // The event, round and language are part of the key, so switching round or language
         // rebuilds even when the payload text is identical.
-        var fingerprint = $"{chosen.Row.CompetitionEventId}/{chosen.Row.RoundNumber}/{Loc.Instance.Language}/" + JsonSerializer.Serialize(combined);
+        var fingerprint = $"{chosen.Row.CompetitionEventId}/{chosen.Row.RoundNumber}/{Loc.Instance.Language}/" + JsonSerializer.Serialize(results);
         if (fingerprint == _lastRound) return;
         _lastRound = fingerprint;
         Summary.Clear();
         Heats.Clear();
-        var round = combined.Round;
+        var round = results.Round;
         var track = round.Discipline is DisciplineType.Track or DisciplineType.Relay;
         RoundTitle = chosen.Title;
         // The summary is shown only when the round has more than one heat or flight.
@@ -277,7 +277,7 @@ public sealed class CisViewModel : ObservableObject
         SummaryLaneTitle = track ? Loc.T("Lane") : string.Empty;
         SummaryAttemptsTitle = track ? string.Empty : Loc.T("Attempts");
         if (ShowSummary)
-            foreach (var row in combined.Summary) Summary.Add(new(row, IsFavourite(row.Bib), track));
+            foreach (var row in results.Summary) Summary.Add(new(row, IsFavourite(row.Bib), track));
 
         foreach (var heat in round.Heats)
         {

@@ -110,18 +110,18 @@ public sealed class Loc : ObservableObject
     }
 
     /// <summary>Remember the choice in this file from now on. A first start, with no
-    /// file yet, takes <paramref name="firstTime"/> without writing it down.</summary>
-    public void UseStore(string path, string firstTime = Estonian)
+    /// file yet, takes <paramref name="firstStartLanguage"/> without writing it down.</summary>
+    public void UseStore(string path, string firstStartLanguage = Estonian)
     {
         _storePath = null;  // the load below is not itself a choice worth remembering
         // Used when there is no file yet, or when reading it fails with an IOException.
-        var code = firstTime;
+        var code = firstStartLanguage;
         // Trim drops a trailing newline or spaces added by hand. A file with any content other
-        // than "et" gives English, not firstTime.
+        // than "et" gives English, not firstStartLanguage.
         try { if (File.Exists(path)) code = File.ReadAllText(path).Trim(); }
         catch (IOException) { }
         // Runs while _storePath is null, so nothing is written. A first start therefore leaves no
-        // file and keeps taking firstTime until someone chooses a language. This also overrides
+        // file and keeps taking firstStartLanguage until someone chooses a language. This also overrides
         // any language set before UseStore was called.
         SetLanguage(code);
         // Set only after the load, so from now on every change through SetLanguage is saved here.

@@ -231,7 +231,7 @@ public sealed class TrackRowViewModel : ObservableObject, ITimingTarget
 
         Error = null;
         // Sisestatud tuul näidatakse ka jooksu tuulena, kui jooksul tuult mõõdetakse.
-        if (wind is { } meters && _heat.WindMeasured) _heat.ShowRaceWind(meters);
+        if (wind is { } measured && _heat.WindMeasured) _heat.ShowRaceWind(measured);
         await _heat.SubmitResultAsync(HeatAthleteId, milliseconds, finishOrder, wind);
         // This is cleared only after the submit completes. If the submit throws, the row stays
         // dirty and keeps its texts.

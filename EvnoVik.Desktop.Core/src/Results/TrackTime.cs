@@ -22,8 +22,8 @@ public static class TrackTime
             value = value.Replace('.', ':');
         value = value.Replace(',', '.');
 
-        long totalMilliseconds = 0;
-        // Two colons mean h:m:s. totalMilliseconds holds whole minutes until the final line
+        long totalMinutes = 0;
+        // Two colons mean h:m:s. totalMinutes holds whole minutes until the final line
         // converts them: «1:02:03.5» gives 60, then 62 minutes, then 3723500 ms.
         if (value.Count(c => c == ':') == 2)
         {
@@ -35,7 +35,7 @@ public static class TrackTime
             // The minutes are only range-checked here; they are parsed again and added below.
             if (!long.TryParse(value[..value.IndexOf(':')], NumberStyles.None, CultureInfo.InvariantCulture, out var minutes) || minutes >= 60)
                 return null;
-            totalMilliseconds = hours * 60;
+            totalMinutes = hours * 60;
         }
 
         var minuteSeparator = value.IndexOf(':');
@@ -45,7 +45,7 @@ public static class TrackTime
             // «:30» are rejected.
             if (!long.TryParse(value[..minuteSeparator], NumberStyles.None, CultureInfo.InvariantCulture, out var wholeMinutes))
                 return null;
-            totalMilliseconds += wholeMinutes;
+            totalMinutes += wholeMinutes;
             value = value[(minuteSeparator + 1)..];
         }
 
@@ -76,7 +76,7 @@ public static class TrackTime
                 fraction++;
         }
 
-        var result = (totalMilliseconds * 60 + seconds) * 1000 + fraction;
+        var result = (totalMinutes * 60 + seconds) * 1000 + fraction;
         // Zero gives null, so «0» and «0.000» are not times.
         return result > 0 ? result : null;
     }

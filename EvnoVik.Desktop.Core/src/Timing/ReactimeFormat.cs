@@ -163,7 +163,7 @@ public static class ReactimeFormat
         // "0.498s" is seconds, "498 ms" milliseconds.
         bool millisecond = value.EndsWith("ms");
         value = value.TrimEnd('s', 'm', ' ').Replace(',', '.');
-        if (!decimal.TryParse(value, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out decimal seconds))
+        if (!decimal.TryParse(value, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out decimal number))
         {
             return null;
         }
@@ -171,8 +171,8 @@ public static class ReactimeFormat
         // 0.498 and 498 both give 498. Midpoints round to even: 0.4985 gives 498. A value beyond
         // int range throws OverflowException rather than returning null.
         return millisecond || !value.Contains('.')
-            ? (int)Math.Round(seconds)
-            : (int)Math.Round(seconds * 1000m);
+            ? (int)Math.Round(number)
+            : (int)Math.Round(number * 1000m);
     }
 
     private static string Normalise(string text)
