@@ -383,7 +383,7 @@ public sealed class EvnoVikApiClient : IEvnoVikApi
     /// A body that is the JSON literal null throws ApiException with the success code, e.g. 200,
     /// not an error status.
     /// </summary>
-    private async Task<T> GetAsync<T>(string url, CancellationToken ct)
+    internal async Task<T> GetAsync<T>(string url, CancellationToken ct)
     {
         using var response = await http.GetAsync(url, ct);
         await EnsureSuccessAsync(response, ct);
